@@ -139,15 +139,15 @@ namespace Zalbevan.LightroomPlugin
 
             this.lrColorMode = LightroomColorMode.GLOBAL;
             this.useColorMode = true;
-            this.activeView = BeforeAfterMode.BeforeOnly;
+            this.activeView = BeforeAfterMode.Off;
 
             // Initial keys use enum names, except the radial gradient key, which uses its display
             // name "Radial Gradient". UpdateLocalizedMaskToolNames replaces the whole dictionary.
             this.maskingModeMasksToMasksMaskToolTypeMaskMap = new Dictionary<String, String>()
             {
-                { MaskType.Gradient.ToString(), "radial_gradient" },
+                { MaskType.Gradient.ToString(), "linear_gradient" },
                 { MaskType.Brush.ToString(), "brush" },
-                { MaskType.RadialGradient.GetDisplayName(), "linear_gradient" },
+                { MaskType.RadialGradient.GetDisplayName(), "radial_gradient" },
                 { MaskSubType.Luminance.ToString(), "luminance_range_mask" },
                 { MaskSubType.Color.ToString(), "color_range_mask" },
                 { MaskSubType.Subject.ToString(), "foreground_mask" },
@@ -182,8 +182,9 @@ namespace Zalbevan.LightroomPlugin
         /// </summary>
         private Double StringToDouble(String e)
         {
-            // Only the styles in AllowThousands are accepted, with the dot-separator culture.
-            if (!Double.TryParse(e, NumberStyles.AllowThousands, this.cultureInvariant, out var result))
+            // Signs, a decimal point and thousands separators are accepted, with the dot-separator
+            // culture.
+            if (!Double.TryParse(e, NumberStyles.Float | NumberStyles.AllowThousands, this.cultureInvariant, out var result))
             {
                 return double.NaN;
             }
@@ -319,11 +320,11 @@ namespace Zalbevan.LightroomPlugin
         /// </summary>
         public String SendScript(String script, Boolean waitForResult = false, Int32 millisecondsTimeout = 5000)
         {
-            // The first Replace swaps a text for itself and changes nothing; only the trim has an
-            // effect.
-            script = script.Trim().Replace(@"\n", @"\n");
-            // Doubles literal backslash-n sequences, so the two characters \n in the script become
-            // \\n on the wire. Real line breaks are not changed.
+            // Real line breaks become the two characters \n, since each line on the link is one
+            // message.
+            script = script.Trim().Replace("\n", @"\n");
+            // Doubles the backslash-n sequences, so the two characters \n in the script become \\n
+            // on the wire.
             script = script.Replace(@"\r\n", @"\\n").Replace(@"\n", @"\\n");
             return this.SendCommand("locSCRIPT", script, waitForResult, millisecondsTimeout);
         }
@@ -431,7 +432,7 @@ namespace Zalbevan.LightroomPlugin
         }
 
         /// <summary>
-        /// The script text is sent verbatim, including its line breaks.
+        /// SendScript turns the line breaks of the script text into escaped ones.
         /// </summary>
         public void CyclePerspectiveUpright()
         {
@@ -661,11 +662,10 @@ namespace Zalbevan.LightroomPlugin
 
         public void ResetCrop()
         {
-            // The measured width and height are overwritten with 0.5 before use. The crop
-            // therefore always becomes -0 to 1 on both axes, that is the full frame.
+            // The crop keeps its measured size and is centred on the frame.
             var script = "a =catalog:getTargetPhoto():getDevelopSettings()" +
                            "local width=a.CropRight-a.CropLeft local height=a.CropBottom-a.CropTop " +
-                           "width=0.5 height=0.5 " +
+                           "width=width/2 height=height/2 " +
                            "a.CropLeft=0.5-width a.CropRight=0.5+width " +
                            "a.CropTop=0.5-height a.CropBottom=0.5+height";
             this.SendScript(script);
@@ -783,7 +783,7 @@ namespace Zalbevan.LightroomPlugin
             var answer = this.SendScript(
                 "local x = LrApplication.developPresetFolders()" +
                 "local ret = {}" +
-                "for i,v in pairs(x) do local y = v:getDevelopPresets() for j,w in pairs(y) do ret[#ret+1] = {data1=tostring(v:getName()) data2=tostring(w:getName()) data3=tostring(w:getUuid())} end end " +
+                "for i,v in pairs(x) do local y = v:getDevelopPresets() for j,w in pairs(y) do ret[#ret+1] = {FolderName=tostring(v:getName()), Name=tostring(w:getName()), UUID=tostring(w:getUuid())} end end " +
                 "return (require 'json-Json-encode')(ret)"
               , waitForResult: true);
 
@@ -936,9 +936,9 @@ namespace Zalbevan.LightroomPlugin
 
         public void StopExportPresetsWatcher()
         {
-            // Handlers are only detached while events are enabled; EnableRaisingEvents itself is
-            // not changed here.
-            if (this.watcher.EnableRaisingEvents)
+            // Handlers are only detached while a watcher exists with events enabled;
+            // EnableRaisingEvents itself is not changed here.
+            if (this.watcher?.EnableRaisingEvents == true)
             {
                 this.watcher.Created -= this.OnExportPresetsWatcherEvent;
                 this.watcher.Renamed -= this.OnExportPresetsWatcherEvent;
@@ -1263,6 +1263,8 @@ namespace Zalbevan.LightroomPlugin
 
         public void SwitchToModule(String moduleName) => this.SendScript("switchtomodule=" + moduleName + " ");
 
+        public void SelectTool(String toolName) => this.SendScript("selecttool=" + toolName + " ");
+
         /// <summary>
         /// Exact, case-sensitive match. A null module name counts as not develop.
         /// </summary>
@@ -1327,6 +1329,18 @@ namespace Zalbevan.LightroomPlugin
                 case LightroomColorMode.MIDTONE:
                     this.lrColorMode = LightroomColorMode.MIDTONE;
                     pickingModePanels = "midtones";
+                    break;
+                case LightroomColorMode.Color:
+                    this.lrColorMode = LightroomColorMode.Color;
+                    pickingModePanels = "color";
+                    break;
+                case LightroomColorMode.BlackAndWhite:
+                    this.lrColorMode = LightroomColorMode.BlackAndWhite;
+                    pickingModePanels = "blackwhite";
+                    break;
+                case LightroomColorMode.Auto:
+                    this.lrColorMode = LightroomColorMode.Auto;
+                    pickingModePanels = "auto";
                     break;
                 case LightroomColorMode.NONE:
                     // Because of the reset above, this always ends with useColorMode false.
@@ -1408,6 +1422,21 @@ namespace Zalbevan.LightroomPlugin
             this.SendScript("LrApplication.activeCatalog():setActiveSources({'" + viewName + "'})");
         }
 
+        /// <summary>
+        /// The before/after views exist only in the develop module, so outside it the view is shown
+        /// there and true is returned.
+        /// </summary>
+        private Boolean UseAlternativeView()
+        {
+            if (this.IsDevelopModule())
+            {
+                return false;
+            }
+
+            this.SwitchToModule("develop");
+            return true;
+        }
+
         public void ToggleBeforeAfter() => this.ToggleActiveLoupeView(BeforeAfterMode.BeforeAndAfter);
 
         public void ToggleBeforeOnly() => this.ToggleActiveLoupeView(BeforeAfterMode.BeforeOnly);
@@ -1435,9 +1464,9 @@ namespace Zalbevan.LightroomPlugin
         {
             this.maskingModeMasksToMasksMaskToolTypeMaskMap = new Dictionary<String, String>()
             {
-                { localization.GetString(MaskType.Gradient.ToString()), "radial_gradient" },
+                { localization.GetString(MaskType.Gradient.ToString()), "linear_gradient" },
                 { localization.GetString(MaskType.Brush.ToString()), "brush" },
-                { localization.GetString(MaskType.RadialGradient.ToString()), "linear_gradient" },
+                { localization.GetString(MaskType.RadialGradient.ToString()), "radial_gradient" },
                 { localization.GetString(MaskSubType.Luminance.ToString()), "luminance_range_mask" },
                 { localization.GetString(MaskSubType.Color.ToString()), "color_range_mask" },
                 { localization.GetString(MaskSubType.Subject.ToString()), "foreground_mask" },

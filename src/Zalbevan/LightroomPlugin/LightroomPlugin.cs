@@ -401,11 +401,11 @@ namespace Zalbevan.LightroomPlugin
                     break;
 
                 case "lr_copysettingscrop":
-                    this.lightroomController.CopyDevelopSettings(abort: true);
+                    this.lightroomController.CopyDevelopSettings(copyAll: true);
                     break;
 
                 case "lr_pastesettingscrop":
-                    this.lightroomController.PasteDevelopSettings(abort: true);
+                    this.lightroomController.PasteDevelopSettings(pasteAll: true);
                     break;
 
                 case "lr_virtualcopy":
@@ -528,6 +528,14 @@ namespace Zalbevan.LightroomPlugin
                 case resetAllAdjustmentsCommand:
                 case resetAllSettingsCommand:
                     this.lightroomController.ResetAllAdjustments();
+                    break;
+
+                case whiteBalanceAutoCommand:
+                    this.lightroomController.QuickDevelopSetWhiteBalance("Auto");
+                    break;
+
+                case whiteBalanceAsShotCommand:
+                    this.lightroomController.QuickDevelopSetWhiteBalance("As Shot");
                     break;
 
                 case "lr_set_white_balance":
@@ -723,11 +731,11 @@ namespace Zalbevan.LightroomPlugin
                 #region Adobe Undo
 
                 case "undo":
-                    this.ClientApplication.SendKeyboardShortcut(VirtualKeyCode.Z, ModifierKey.None);
+                    this.ClientApplication.SendKeyboardShortcut(VirtualKeyCode.Z, ModifierKey.Control);
                     break;
 
                 case "redo":
-                    this.ClientApplication.SendKeyboardShortcut(VirtualKeyCode.Z, ModifierKey.Control);
+                    this.ClientApplication.SendKeyboardShortcut(VirtualKeyCode.Z, ModifierKey.Control | ModifierKey.Shift);
                     break;
 
                 case "lr_undo":
@@ -816,11 +824,11 @@ namespace Zalbevan.LightroomPlugin
                 #region HSL
 
                 case "lr_hsl_previous":
-                    this.ClientApplication.SendKeyboardShortcut('\u004e', ModifierKey.None);
+                    this.ClientApplication.SendKeyboardShortcut('\u0050', ModifierKey.None);
                     break;
 
                 case "lr_hsl_next":
-                    this.ClientApplication.SendKeyboardShortcut('\u0050', ModifierKey.None);
+                    this.ClientApplication.SendKeyboardShortcut('\u004e', ModifierKey.None);
                     break;
 
                 #endregion
@@ -1070,6 +1078,35 @@ namespace Zalbevan.LightroomPlugin
             }
         }
 
+        public override void ApplyAdjustment(String actionName, String parameter, Int32 diff)
+        {
+            switch (actionName)
+            {
+                case ActionNames.FIT_TO_WIDTH:
+                    if (diff > 0)
+                    {
+                        this.lightroomController.ZoomIn();
+                    }
+                    else
+                    {
+                        this.lightroomController.ZoomOut();
+                    }
+
+                    return;
+
+                case ActionNames.START_SPOT_LOOKUP:
+                    this.lightroomController.ZoomToOneToOne();
+                    return;
+            }
+
+            this.lightroomController.ChangeAdjustmentValue(actionName, diff);
+
+            // Each turn restarts the pause, after which OnDebounceCompleted sends its 0 delta.
+            this.debounceAdjustmentName = actionName;
+            this.debounceTimer?.Stop();
+            this.debounceTimer?.Start();
+        }
+
         public override PluginActionParameter[] GetActionParameterValues(String actionName)
         {
             switch (actionName.ToLower())
@@ -1218,8 +1255,8 @@ namespace Zalbevan.LightroomPlugin
         private void OnDebounceCompleted(Object sender, EventArgs e)
         {
             // Runs on a thread-pool thread. It sends a 0 delta for the last debounced adjustment
-            // without forcing the command.
-            this.lightroomController.ChangeAdjustmentValue(this.debounceAdjustmentName, 0, forceSendCommand: false);
+            // with clipping off.
+            this.lightroomController.ChangeAdjustmentValue(this.debounceAdjustmentName, 0, clippingOn: false);
         }
 
         private void AddLoggingFooter()

@@ -61,7 +61,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
         {
             // The displayed tool name is mapped back to an id within ActiveMask's tools; if it
             // cannot be mapped, nothing runs.
-            if (!this.LightroomPlugin().Controller.GetLocalizedToolById(toolName, ActiveMask.Tools, out String id))
+            if (!this.LightroomPlugin().Controller.TryFindToolIdByName(toolName, ActiveMask.Tools, out String id))
             {
                 return;
             }

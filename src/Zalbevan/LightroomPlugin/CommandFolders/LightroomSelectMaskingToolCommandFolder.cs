@@ -67,7 +67,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
 
         private void SelectMaskingToolByMask(String maskAndToolName)
         {
-            if (!this.LightroomPlugin().Controller.TryResolveMaskToolNames(
+            if (!this.LightroomPlugin().Controller.TryFindMaskTool(
                 maskAndToolName,
                 this.ToolNameSeparator,
                 this.AvailableMasks,

@@ -29,8 +29,7 @@ namespace Zalbevan.LightroomPlugin.WheelTools
 
         /// <summary>
         /// Maps a touch point to a sector by its angle around (331, 331), folded into 0..360
-        /// degrees. Note that 225..315 also yields FirstQuadrant, so FourthQuadrant only covers
-        /// 315..360.
+        /// degrees.
         /// </summary>
         private WheelSector GetState(int x, int y)
         {
@@ -57,7 +56,7 @@ namespace Zalbevan.LightroomPlugin.WheelTools
                 return WheelSector.ThirdQuadrant;
             }
 
-            return value < 315 ? WheelSector.FirstQuadrant : WheelSector.FourthQuadrant;
+            return value < 315 ? WheelSector.FourthQuadrant : WheelSector.FirstQuadrant;
         }
 
         /// <summary>
