@@ -39,7 +39,18 @@ namespace Zalbevan
             return true;
         }
 
-        private Boolean FindProcess() => Process.GetProcesses().Any(process => this.IsProcessNameSupported(process.ProcessName));
+        private Boolean FindProcess() => Process.GetProcesses().Any(process =>
+        {
+            try
+            {
+                return this.IsProcessNameSupported(process.ProcessName);
+            }
+            catch (InvalidOperationException)
+            {
+                // The process ended while the list was read.
+                return false;
+            }
+        });
 
         private void WatchProcess()
         {

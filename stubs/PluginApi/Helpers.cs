@@ -23,7 +23,7 @@ namespace Zalbevan
         public static Task StartNewTask(Action action, TaskCreationOptions options) => Task.Factory.StartNew(action, options);
 
         public static String GetZalbevanDataDirectory() =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zalbevan");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Zalbevan");
     }
 
     public static class IoHelpers
