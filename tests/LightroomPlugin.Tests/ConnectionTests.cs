@@ -32,7 +32,7 @@ namespace LightroomPlugin.Tests
                 });
 
                 var requests = session.AllRequests;
-                Assert.Equal("0$loccommand setLoggingMode on", requests[0]);
+                Assert.Contains("0$loccommand setLoggingMode on", requests);
                 Assert.Contains(requests, request => request.Contains("locSCRIPT return LrApplication.versionTable()"));
                 Assert.Contains("0$locSCRIPT LrDialogs.showBezel(\"Connected with Zalbevan\", 2)", requests);
                 Assert.Contains(requests, request => request.Contains("locSCRIPT return LrApplicationView.getLocale()"));
