@@ -179,14 +179,14 @@ namespace LightroomPlugin.Tests
 
         /// <summary>
         /// The requests, without their ids, that reached the stand-in while one command line ran. A
-        /// zoom command sent after it marks the end, since the link keeps the order.
+        /// mask selection sent after it marks the end, since the link keeps the order.
         /// </summary>
         public List<String> RequestsOf(String line)
         {
             var start = this.AllRequests.Count;
             this.Host.Execute(line);
-            this.Host.Plugin.RunCommand("lr_zoom11", null);
-            var end = this.WaitForRequest("locSCRIPT zoomone", start);
+            this.Host.Plugin.RunCommand("lr_selectMask_end", "END");
+            var end = this.WaitForRequest("selectMask('END')", start);
             var all = this.AllRequests;
             return all.Skip(start).Take(all.IndexOf(end, start) - start)
                 .Select(request => request.Substring(request.IndexOf('$') + 1))
