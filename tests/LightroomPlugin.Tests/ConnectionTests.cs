@@ -99,7 +99,7 @@ namespace LightroomPlugin.Tests
         /// Lightroom counts as running.
         /// </summary>
         [Fact]
-        public void ConnectionFramesRepliesErrorsAndNotifications()
+        public async Task ConnectionFramesRepliesErrorsAndNotifications()
         {
             using var session = new LightroomSession(load: false);
             var requestListener = new TcpListener(IPAddress.Loopback, 0);
@@ -137,7 +137,7 @@ namespace LightroomPlugin.Tests
             var answer = Task.Run(() => connection.SendAndReceive("question"));
             var questionId = IdOf("question");
             Answer($"0$first$a b\ngarbage\n0$Refresh$\n{questionId}$an answer longer than thirty-two bytes\n");
-            Assert.Equal("an answer longer than thirty-two bytes", answer.Result);
+            Assert.Equal("an answer longer than thirty-two bytes", await answer);
             Assert.Equal(new[] { "first=a b", "Refresh=" }, connection.Notifications);
 
             // An error for a request carries its id negated, and ends the wait with an empty reply.
@@ -145,7 +145,7 @@ namespace LightroomPlugin.Tests
             var failingId = IdOf("fails");
             Assert.Equal(questionId + 1, failingId);
             Answer($"-{failingId}$broken\n");
-            Assert.Equal("", failing.Result);
+            Assert.Equal("", await failing);
             Assert.Equal("broken", connection.LastErrorMessage);
             Assert.Equal(new[] { "broken" }, errors);
 
