@@ -9,6 +9,7 @@ namespace Zalbevan
     using System.IO;
     using System.Linq;
     using System.Threading;
+    using System.Threading.Tasks;
 
     public class ClientApplicationChangedEventArgs : EventArgs
     {
@@ -25,7 +26,8 @@ namespace Zalbevan
 
         public Boolean IsRunning()
         {
-            if (!this.FindProcess())
+            var process = this.FindProcess();
+            if (process == null)
             {
                 return false;
             }
@@ -33,13 +35,13 @@ namespace Zalbevan
             // The first time the process is found, a watcher raises ApplicationStopped when it ends.
             if (Interlocked.Exchange(ref this.watching, 1) == 0)
             {
-                Helpers.StartNewTask(this.WatchProcess);
+                Helpers.StartNewTask(() => this.WatchProcess(process.Id), TaskCreationOptions.LongRunning);
             }
 
             return true;
         }
 
-        private Boolean FindProcess() => Process.GetProcesses().Any(process =>
+        private Process FindProcess() => Process.GetProcesses().FirstOrDefault(process =>
         {
             try
             {
@@ -52,9 +54,21 @@ namespace Zalbevan
             }
         });
 
-        private void WatchProcess()
+        private static Boolean IsAlive(Int32 processId)
         {
-            while (this.FindProcess())
+            try
+            {
+                return !Process.GetProcessById(processId).HasExited;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+        }
+
+        private void WatchProcess(Int32 processId)
+        {
+            while (IsAlive(processId))
             {
                 Thread.Sleep(200);
             }

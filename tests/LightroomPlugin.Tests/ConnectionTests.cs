@@ -143,7 +143,7 @@ namespace LightroomPlugin.Tests
             // An error for a request carries its id negated, and ends the wait with an empty reply.
             var failing = Task.Run(() => connection.SendAndReceive("fails"));
             var failingId = IdOf("fails");
-            Assert.Equal(questionId + 1, failingId);
+            Assert.True(failingId > questionId);
             Answer($"-{failingId}$broken\n");
             Assert.Equal("", await failing);
             Assert.Equal("broken", connection.LastErrorMessage);

@@ -88,6 +88,12 @@ namespace LightroomPlugin.Tests
             Assert.NotEqual("", session.Run("params lr_photodevsettings"));
             session.StopLightroom();
             session.WaitFor(() => session.Run("params lr_photodevsettings") == "", 10000);
+
+            // The plug-in waits for Lightroom until it runs again, even after Unload, so it is let
+            // reconnect before the session ends.
+            var start = session.AllRequests.Count;
+            session.StartLightroom();
+            session.WaitForRequest("loccommand setLoggingMode", start, 15000);
         }
 
         [Fact]
