@@ -2,6 +2,7 @@ namespace Zalbevan.LightroomPlugin
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Threading;
 
     public partial class LightroomPlugin : Plugin
@@ -53,22 +54,21 @@ namespace Zalbevan.LightroomPlugin
         /// </summary>
         private const String resetCommandPrefix = "lr_reset_adjustment_value_";
 
-        private static readonly String[] resetAdjustmentCommands =
+        private static readonly String[] whiteBalanceResetCommands = { resetCommandPrefix + "Temperature", resetCommandPrefix + "Tint" };
+
+        private static readonly String[] toneResetCommands =
         {
-            resetCommandPrefix + "Temperature",
-            resetCommandPrefix + "Tint",
-            resetCommandPrefix + "Exposure",
-            resetCommandPrefix + "Contrast",
-            resetCommandPrefix + "Highlights",
-            resetCommandPrefix + "Shadows",
-            resetCommandPrefix + "Whites",
-            resetCommandPrefix + "Blacks",
-            resetCommandPrefix + "Texture",
-            resetCommandPrefix + "Clarity",
-            resetCommandPrefix + "Dehaze",
-            resetCommandPrefix + "Vibrance",
-            resetCommandPrefix + "Saturation"
+            resetCommandPrefix + "Exposure", resetCommandPrefix + "Contrast", resetCommandPrefix + "Highlights",
+            resetCommandPrefix + "Shadows", resetCommandPrefix + "Whites", resetCommandPrefix + "Blacks"
         };
+
+        private static readonly String[] presenceResetCommands =
+        {
+            resetCommandPrefix + "Texture", resetCommandPrefix + "Clarity", resetCommandPrefix + "Dehaze",
+            resetCommandPrefix + "Vibrance", resetCommandPrefix + "Saturation"
+        };
+
+        private static readonly String[] resetAdjustmentCommands = whiteBalanceResetCommands.Concat(toneResetCommands).Concat(presenceResetCommands).ToArray();
 
         private static readonly String[] colorGradingAdjustmentCommands =
         {
@@ -97,31 +97,10 @@ namespace Zalbevan.LightroomPlugin
 
         private static readonly Dictionary<String, String[]> resetPanelCommands = new Dictionary<String, String[]>
         {
-            { "lr_reset_panel_whitebalance", new[] { resetCommandPrefix + "Temperature", resetCommandPrefix + "Tint" } },
-            {
-                "lr_reset_panel_tone", new[]
-                {
-                    resetCommandPrefix + "Exposure", resetCommandPrefix + "Contrast", resetCommandPrefix + "Highlights",
-                    resetCommandPrefix + "Shadows", resetCommandPrefix + "Whites", resetCommandPrefix + "Blacks"
-                }
-            },
-            {
-                "lr_reset_panel_presence", new[]
-                {
-                    resetCommandPrefix + "Texture", resetCommandPrefix + "Clarity", resetCommandPrefix + "Dehaze",
-                    resetCommandPrefix + "Vibrance", resetCommandPrefix + "Saturation"
-                }
-            },
-            {
-                "lr_reset_panel_colorgrading", new[]
-                {
-                    resetCommandPrefix + "ColorGradeShadowHue", resetCommandPrefix + "ColorGradeShadowSat", resetCommandPrefix + "ColorGradeShadowLum",
-                    resetCommandPrefix + "ColorGradeMidtoneHue", resetCommandPrefix + "ColorGradeMidtoneSat", resetCommandPrefix + "ColorGradeMidtoneLum",
-                    resetCommandPrefix + "ColorGradeHighlightHue", resetCommandPrefix + "ColorGradeHighlightSat", resetCommandPrefix + "ColorGradeHighlightLum",
-                    resetCommandPrefix + "ColorGradeGlobalHue", resetCommandPrefix + "ColorGradeGlobalSat", resetCommandPrefix + "ColorGradeGlobalLum",
-                    resetCommandPrefix + "ColorGradeBlending", resetCommandPrefix + "ColorGradeBalance"
-                }
-            }
+            { "lr_reset_panel_whitebalance", whiteBalanceResetCommands },
+            { "lr_reset_panel_tone", toneResetCommands },
+            { "lr_reset_panel_presence", presenceResetCommands },
+            { "lr_reset_panel_colorgrading", colorGradingAdjustmentCommands.Concat(colorGradingResetCommands.Keys).ToArray() }
         };
 
         #endregion
