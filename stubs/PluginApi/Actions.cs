@@ -117,12 +117,9 @@ namespace Zalbevan
         public CombinedString(String combined)
         {
             var parts = combined.Split(Separator);
-            this.String1 = parts[0];
             this.String2 = parts.Length > 1 ? parts[1] : String.Empty;
             this.String3 = parts.Length > 2 ? String.Join(Separator, parts.Skip(2)) : String.Empty;
         }
-
-        public String String1 { get; }
 
         public String String2 { get; }
 

@@ -65,8 +65,6 @@ namespace Zalbevan
 
         public PluginMode CurrentModeOrSubmode => this.CurrentSubMode ?? this.CurrentMode;
 
-        public PluginStatus Status { get; private set; }
-
         public abstract void Load();
 
         public abstract void Unload();
@@ -121,7 +119,8 @@ namespace Zalbevan
             Console.WriteLine($"[host] mode changed: {mode?.Name} / {subMode?.Name}");
         }
 
-        protected void OnPluginStatusChanged(PluginStatus status, String message) => this.Status = status;
+        protected void OnPluginStatusChanged(PluginStatus status, String message) =>
+            Console.WriteLine($"[host] plug-in status: {status} {message}");
 
         protected void OnActionImageChanged(String actionName, String actionParameter) =>
             Console.WriteLine($"[host] action image changed: {actionName} {actionParameter}");

@@ -44,6 +44,10 @@ namespace LightroomPlugin.Tests
                 session.WaitForRequest("0$PING", timeout: 5000);
 
                 session.Unload();
+                var count = session.AllRequests.Count;
+                session.Run("run lr_zoomin");
+                Thread.Sleep(300);
+                Assert.Equal(count, session.AllRequests.Count);
                 Assert.False(Directory.Exists(Path.Combine(session.Home, ".config", "Zalbevan")));
                 Assert.Single(Directory.GetFiles(Tracer.GetLogFileDirectory(), "Lightroom Logging *.txt"));
             }
