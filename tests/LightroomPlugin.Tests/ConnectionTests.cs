@@ -69,9 +69,7 @@ namespace LightroomPlugin.Tests
             session.StopLightroom();
             session.WaitFor(() => session.Run("value Exposure") == "none");
 
-            var start = session.AllRequests.Count;
-            session.StartLightroom();
-            session.WaitForRequest("loccommand setLoggingMode", start, 15000);
+            session.RestartLightroom();
         }
 
         [Fact]

@@ -91,9 +91,7 @@ namespace LightroomPlugin.Tests
 
             // The plug-in waits for Lightroom until it runs again, even after Unload, so it is let
             // reconnect before the session ends.
-            var start = session.AllRequests.Count;
-            session.StartLightroom();
-            session.WaitForRequest("loccommand setLoggingMode", start, 15000);
+            session.RestartLightroom();
         }
 
         [Fact]

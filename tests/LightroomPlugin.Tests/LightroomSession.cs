@@ -146,6 +146,16 @@ namespace LightroomPlugin.Tests
         }
 
         /// <summary>
+        /// Starts Lightroom again and waits until the plug-in has connected to it and told the host.
+        /// </summary>
+        public void RestartLightroom()
+        {
+            var connections = this.Output.Split("plug-in actions changed").Length;
+            this.StartLightroom();
+            this.WaitFor(() => this.Output.Split("plug-in actions changed").Length > connections, 15000, "the plug-in to connect");
+        }
+
+        /// <summary>
         /// Closing its standard input ends the stand-in, which then removes its port files.
         /// </summary>
         public void StopLightroom()
