@@ -81,9 +81,9 @@ namespace LightroomPlugin.Tests
             using var session = new LightroomSession();
             session.Notify("showpluginconfigwindow", "");
             session.WaitForOutput("[host] open configuration window");
-            var refreshes = session.Output.Split("plug-in actions changed").Length;
+            var refreshes = session.ActionsChangedCount;
             session.Notify("EnableValueSync", "");
-            session.WaitFor(() => session.Output.Split("plug-in actions changed").Length > refreshes);
+            session.WaitFor(() => session.ActionsChangedCount > refreshes);
 
             Assert.NotEqual("", session.Run("params lr_photodevsettings"));
             session.StopLightroom();

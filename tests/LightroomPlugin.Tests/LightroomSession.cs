@@ -100,6 +100,11 @@ namespace LightroomPlugin.Tests
             }
         }
 
+        /// <summary>
+        /// How often the plug-in has told the host that its actions changed.
+        /// </summary>
+        public Int32 ActionsChangedCount => this.Output.Split("plug-in actions changed").Length - 1;
+
         public List<String> AllRequests
         {
             get
@@ -150,9 +155,9 @@ namespace LightroomPlugin.Tests
         /// </summary>
         public void RestartLightroom()
         {
-            var connections = this.Output.Split("plug-in actions changed").Length;
+            var connections = this.ActionsChangedCount;
             this.StartLightroom();
-            this.WaitFor(() => this.Output.Split("plug-in actions changed").Length > connections, 15000, "the plug-in to connect");
+            this.WaitFor(() => this.ActionsChangedCount > connections, 15000, "the plug-in to connect");
         }
 
         /// <summary>

@@ -127,12 +127,7 @@ namespace Zalbevan.LightroomPlugin
         private const String createNewSelectSkyMask = "sky_mask";
         private const String createNewSelectBgMask = "background_mask";
         private const String createNewGradientMask = "gradient";
-        private const String createNewRadialGradientMask = "radial_gradient";
         private const String createNewPersonSelectMask = "people_mask";
-        private const String createNewPersonHead = "face_skin";
-        private const String createNewPersonSkin = "body_skin";
-        private const String createNewPersonClothesAccessories = "clothes";
-        private const String createNewPersonHair = "hair";
 
         private const String createNewSubMenuLinearGradient = "linear_gradient";
         private const String createNewSubMenuRadialGradient = "radial_gradient";
@@ -141,6 +136,13 @@ namespace Zalbevan.LightroomPlugin
         private const String createNewSubMenuSkin = "body_skin";
         private const String createNewSubMenuClothes = "clothes";
         private const String createNewSubMenuHair = "hair";
+
+        // RunCommand matches these by their names; each creates its sub-menu's mask.
+        private const String createNewRadialGradientMask = createNewSubMenuRadialGradient;
+        private const String createNewPersonHead = createNewSubMenuHead;
+        private const String createNewPersonSkin = createNewSubMenuSkin;
+        private const String createNewPersonClothesAccessories = createNewSubMenuClothes;
+        private const String createNewPersonHair = createNewSubMenuHair;
 
         #endregion
 
