@@ -223,7 +223,7 @@ class MaskingWheelTool : WheelToolGeneric
                     if (String.IsNullOrEmpty(toolId))
                     {
                         var mask = this.Controller.GetCachedMask();
-                        toolId = mask == null ? null : mask.Tools.FirstOrDefault()?.Id;
+                        toolId = mask == null ? null : mask.Tools?.FirstOrDefault()?.Id;
 
                         if (String.IsNullOrEmpty(toolId))
                         {

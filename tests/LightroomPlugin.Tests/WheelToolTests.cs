@@ -41,6 +41,11 @@ namespace LightroomPlugin.Tests
         {
             using var session = new LightroomSession();
             session.Run("wheel MaskingWheelTool");
+
+            // Masks known, none cached: a left swipe reaches the tools without selecting one.
+            Assert.Empty(session.RequestsOf("touch HorizontalSwipe 0 0 -10 0"));
+            Assert.Equal(new[] { SelectMask + "')" }, session.RequestsOf("touch HorizontalSwipe 0 0 10 0"));
+
             session.Run("encoder 1");
             var last = session.Run("encoder 1");
             Assert.Contains("\"Background\"", Centre(last));
