@@ -71,6 +71,9 @@ class MaskingWheelTool : WheelToolGeneric
 
         this._timer.Dispose();
         this._timer = null;
+        // A commit the disposed timer never made leaves the flag set; clearing it lets the next
+        // start's encoder steps start the new timer.
+        this._adjustValues = EmbeddedData.GetInt(1) != 0;
 
         this.Controller.MaskSettingChanged -= this.OnMaskingToolUpdated;
         this.Controller.MaskToolSettingChanged -= this.OnMaskUpdated;

@@ -22,7 +22,7 @@ namespace LightroomPlugin.Tests
 
             Assert.Equal(new[] { "locSCRIPT LrDialogs.showBezel(\"Colors\", 2)" }, session.RequestsOf("run lr_toggle_ratingmode"));
             Assert.Equal(new[] { Photo + "setRawMetadata('colorNameForLabel', 'blue')" }, session.RequestsOf("run lr_setrating4"));
-            Assert.Equal(new[] { Photo + "setRawMetadata('colorNameForLabel', 'nil')" }, session.RequestsOf("run lr_clearrating"));
+            Assert.Equal(new[] { Photo + "setRawMetadata('colorNameForLabel', nil)" }, session.RequestsOf("run lr_clearrating"));
 
             Assert.Contains("== 1) and 0 or 1)", session.RequestsOf("run lr_flag_togglepick").Single());
             Assert.Contains("== -1) and 0 or -1)", session.RequestsOf("run lr_flag_togglereject").Single());

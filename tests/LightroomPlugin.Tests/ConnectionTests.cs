@@ -62,14 +62,30 @@ namespace LightroomPlugin.Tests
         {
             using var session = new LightroomSession();
             session.Run("run lr_keyboardshortcuthelper");
-            session.Notify("loc_newphotoselected", "");
-            session.Notify("developsettingschanged", "{\"Exposure\":0.5}");
-            session.WaitFor(() => session.Run("value Exposure") == "0.5");
+            void SelectAPhotoAndStopLightroom()
+            {
+                session.Notify("loc_newphotoselected", "");
+                session.Notify("developsettingschanged", "{\"Exposure\":0.5}");
+                session.WaitFor(() => session.Run("value Exposure") == "0.5");
 
-            session.StopLightroom();
-            session.WaitFor(() => session.Run("value Exposure") == "none");
+                session.StopLightroom();
+                session.WaitFor(() => session.Run("value Exposure") == "none");
+            }
 
+            SelectAPhotoAndStopLightroom();
             session.RestartLightroom();
+
+            // Unload while Lightroom is away ends the waiting: the plug-in no longer connects
+            // when Lightroom is back, until it is loaded again.
+            SelectAPhotoAndStopLightroom();
+            session.Unload();
+            var connections = session.ActionsChangedCount;
+            session.StartLightroom();
+            Thread.Sleep(1500);
+            Assert.Equal(connections, session.ActionsChangedCount);
+            session.Host.Load();
+            session.WaitFor(() => session.ActionsChangedCount > connections, 15000, "the plug-in to connect");
+            session.Run("quit");
         }
 
         [Fact]
@@ -150,6 +166,14 @@ namespace LightroomPlugin.Tests
             Assert.Equal("", await failing);
             Assert.Equal("broken", connection.LastErrorMessage);
             Assert.Equal(new[] { "broken" }, errors);
+
+            // A character cut at the receive buffer's end, and a line that arrives in two pieces,
+            // come out whole.
+            Answer($"0$accent${new String('a', 22)}é\n0$split$");
+            Thread.Sleep(200);
+            Answer("half\n");
+            SpinWait.SpinUntil(() => connection.Notifications.Count == 4, 5000);
+            Assert.Equal(new[] { $"accent={new String('a', 22)}é", "split=half" }, connection.Notifications.Skip(2));
 
             connection.Send("note");
             Assert.Equal(0, IdOf("note"));

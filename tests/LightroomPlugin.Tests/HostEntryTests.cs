@@ -88,10 +88,6 @@ namespace LightroomPlugin.Tests
             Assert.NotEqual("", session.Run("params lr_photodevsettings"));
             session.StopLightroom();
             session.WaitFor(() => session.Run("params lr_photodevsettings") == "", 10000);
-
-            // The plug-in waits for Lightroom until it runs again, even after Unload, so it is let
-            // reconnect before the session ends.
-            session.RestartLightroom();
         }
 
         [Fact]
@@ -108,16 +104,17 @@ namespace LightroomPlugin.Tests
             Assert.True(Directory.Exists(library));
             Assert.True(Directory.Exists(controls));
 
+            // Uninstall removes the plug-in's files and leaves the user's own beside them.
+            File.WriteAllText(Path.Combine(files, "Mine.lrtemplate"), "mine");
             Assert.Equal("True", session.Run("uninstall"));
-            Assert.False(Directory.Exists(files));
-            Assert.False(Directory.Exists(library));
-            Assert.False(Directory.Exists(controls));
+            Assert.False(Directory.Exists(Path.Combine(files, "Plugins", "Zalbevan.lrdevplugin")));
+            Assert.Equal("mine", File.ReadAllText(Path.Combine(files, "Mine.lrtemplate")));
             Assert.False(File.Exists(LightroomHelpers.GetPortFilePath("LDSynchronizeServer")));
             Assert.False(File.Exists(LightroomHelpers.GetPortFilePath("Zalbevan")));
 
             session.Run("install");
             Assert.True(session.Host.Plugin.UninstallAdmin());
-            Assert.False(Directory.Exists(files));
+            Assert.False(Directory.Exists(Path.Combine(files, "Plugins", "Zalbevan.lrdevplugin")));
         }
     }
 }

@@ -47,6 +47,14 @@ namespace LightroomPlugin.Tests
         private Process lightroom;
         private Boolean unloaded;
 
+        static LightroomSession()
+        {
+            // Each loaded plug-in holds a pool thread for its connection, and one unloaded while
+            // Lightroom is away holds it a moment longer. On two cores the pool would grow too
+            // slowly for the stand-in's output readers, and the tests' timing would drift.
+            ThreadPool.SetMinThreads(16, 16);
+        }
+
         public LightroomSession(Dictionary<String, String> replies = null, Action<String> prepareHome = null, Boolean load = true)
         {
             this.savedEnvironment = environmentNames.ToDictionary(name => name, Environment.GetEnvironmentVariable);

@@ -67,7 +67,7 @@ namespace LightroomPlugin.Tests
 
             // The whole export script, with its line breaks escaped, is one request.
             var export = session.RequestsOf("run lr_export Sub/Deep.lrtemplate").Single();
-            Assert.Contains($"'{Path.Combine(folder, "Sub", "Deep.lrtemplate")}','Deep'", export);
+            Assert.Contains($"'{Path.Combine(folder, "Sub", "Deep.lrtemplate").Replace(@"\", @"\\")}','Deep'", export);
             Assert.EndsWith("functionContext ={phase = 'thumbnail'} });", export);
             Assert.Empty(session.RequestsOf("run lr_export Bad.lrtemplate"));
             Assert.Empty(session.RequestsOf("run lr_export Missing.lrtemplate"));

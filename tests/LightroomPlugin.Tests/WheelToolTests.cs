@@ -16,6 +16,11 @@ namespace LightroomPlugin.Tests
         public void MaskingWheelDrawsMasksMovesAndSelectsThem()
         {
             using var session = new LightroomSession();
+
+            // A stop before the timer commits leaves the next start's encoder able to commit.
+            session.Run("wheel MaskingWheelTool");
+            session.Run("encoder 1");
+            session.Run("stop");
             var image = session.Run("wheel MaskingWheelTool");
             Assert.Contains("text \"Sky\" at 0,271 662x120 rgba(255,255,255,255) size 40", image);
             Assert.Contains("text \"Person\" at 0,401 662x100 rgba(255,255,255,180) size 30", image);

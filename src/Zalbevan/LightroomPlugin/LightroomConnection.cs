@@ -38,6 +38,7 @@ namespace Zalbevan.LightroomPlugin
         private Boolean _stopConnecting;
 
         private readonly Byte[] _receivingBuffer;
+        private readonly Decoder _receivingDecoder;
         private readonly StringBuilder _receivingStringBuilder;
         private readonly Dictionary<Int64, String> _receivedMessages;
         private Int64 _sentMessageId;
@@ -216,6 +217,7 @@ namespace Zalbevan.LightroomPlugin
             _sentMessageId = 0;
             // The receive buffer is small. Longer messages build up over several callbacks.
             _receivingBuffer = new Byte[32];
+            _receivingDecoder = Encoding.UTF8.GetDecoder();
             _receivingStringBuilder = new StringBuilder();
             _receivedMessages = new Dictionary<Int64, String>();
         }
@@ -267,19 +269,19 @@ namespace Zalbevan.LightroomPlugin
             _stopConnecting = false;
 
             // Each pass makes one full connection lifetime. The loop reconnects after every loss
-            // until Disconnect sets the stop flag.
+            // until Disconnect sets the stop flag, which also ends the waits and retries below.
             while (_stopConnecting == false)
             {
                 do
                 {
                     // The plug-in side is tried only while the client application runs. Its port
                     // comes from the "LDSynchronizeServer" port file.
-                    while ((_plugin as ClientApplication).IsRunning() == false)
+                    while ((_plugin as ClientApplication).IsRunning() == false && _stopConnecting == false)
                     {
                         Thread.Sleep(100);
                     }
 
-                    _clientSocket = ConnectToPort("LDSynchronizeServer", "plug-in");
+                    _clientSocket = _stopConnecting ? null : ConnectToPort("LDSynchronizeServer", "plug-in");
                     if (_clientSocket is not null)
                     {
                         ClientPort = (_clientSocket.RemoteEndPoint as IPEndPoint).Port;
@@ -288,13 +290,13 @@ namespace Zalbevan.LightroomPlugin
 
                     Thread.Sleep(100);
                 }
-                while (true);
+                while (_stopConnecting == false);
 
                 Thread.Sleep(300);
 
                 // The editor side is retried every 300 ms until its port file names a port that
                 // accepts the connection.
-                while (true)
+                while (_stopConnecting == false)
                 {
                     _serverSocket = ConnectToPort("Zalbevan", "Lightroom");
                     if (_serverSocket is not null)
@@ -304,6 +306,13 @@ namespace Zalbevan.LightroomPlugin
                     }
 
                     Thread.Sleep(300);
+                }
+
+                // A socket connected after Disconnect closed the others is closed here.
+                if (_stopConnecting == true)
+                {
+                    this.CloseSockets();
+                    break;
                 }
 
                 // The event is reset before the first receive is posted, so a close detected at
@@ -354,14 +363,17 @@ namespace Zalbevan.LightroomPlugin
             }
 
             var received = 0;
+            var available = 0;
             try
             {
                 received = _serverSocket?.EndReceive(ar) ?? 0;
                 Tracer.Trace($"Number of received bytes: {received}");
+                available = _serverSocket?.Available ?? 0;
             }
             catch (Exception e)
             {
                 Tracer.Warning(e, "Receiving data failed");
+                received = 0;
             }
 
             // Zero bytes, or a failed receive, counts as a lost connection. Setting the event lets
@@ -374,16 +386,20 @@ namespace Zalbevan.LightroomPlugin
             }
 
             // Data arrives in chunks of at most 32 bytes and collects here until nothing more is
-            // waiting on the socket.
-            _ = _receivingStringBuilder.Append(Encoding.UTF8.GetString(_receivingBuffer, 0, received));
+            // waiting on the socket. The decoder keeps the bytes of a character cut at a chunk's
+            // end until the rest arrives.
+            var chars = new Char[_receivingBuffer.Length];
+            _ = _receivingStringBuilder.Append(chars, 0, _receivingDecoder.GetChars(_receivingBuffer, 0, received, chars, 0));
 
             // Lines are parsed only once the socket has no pending bytes. A partial line therefore
             // stays in the builder until the rest arrives.
-            if ((ar.IsCompleted == true) && (_serverSocket.Available == 0))
+            if ((ar.IsCompleted == true) && (available == 0))
             {
-                var receivedString = _receivingStringBuilder.ToString().TrimEnd('\n');
+                var bufferedString = _receivingStringBuilder.ToString();
+                var lineEnd = bufferedString.LastIndexOf('\n') + 1;
+                var receivedString = bufferedString.Substring(0, lineEnd).TrimEnd('\n');
                 Tracer.Trace("Received data: " + receivedString.GetExtract());
-                _ = _receivingStringBuilder.Clear();
+                _ = _receivingStringBuilder.Remove(0, lineEnd);
 
                 var receivedStrings = receivedString.Split('\n', StringSplitOptions.RemoveEmptyEntries);
                 for (var i = 0; i < receivedStrings.Length; i++)
@@ -401,8 +417,17 @@ namespace Zalbevan.LightroomPlugin
                 }
             }
 
-            // The next receive is posted only after parsing, so callbacks never overlap.
-            _serverSocket.BeginReceive(_receivingBuffer, 0, _receivingBuffer.Length, SocketFlags.None, this.ReceiveCallback, this);
+            // The next receive is posted only after parsing, so callbacks never overlap. A socket
+            // that Disconnect closed meanwhile counts as a lost connection.
+            try
+            {
+                _serverSocket.BeginReceive(_receivingBuffer, 0, _receivingBuffer.Length, SocketFlags.None, this.ReceiveCallback, this);
+            }
+            catch (Exception e)
+            {
+                Tracer.Warning(e, "Receiving data failed");
+                _ = _disconnectingFinished.Set();
+            }
         }
         private void ParsingMessage(String message)
         {
@@ -603,13 +628,11 @@ namespace Zalbevan.LightroomPlugin
             var startTime = DateTime.Now;
 
             // The loop runs again whenever the event was set by a reply for another id. The
-            // remaining time shrinks on each pass.
+            // remaining time shrinks on each pass. Another sender's reset can clear the wake-up
+            // for this reply, so the table is checked once more before a timeout is reported.
             while (true)
             {
-                if (_responseEvent.WaitOne(remainingTimeout) == false)
-                {
-                    ThrowTimeoutException();
-                }
+                var signalled = _responseEvent.WaitOne(remainingTimeout);
 
                 lock (_receivedMessages)
                 {
@@ -625,6 +648,11 @@ namespace Zalbevan.LightroomPlugin
                         _ = _receivedMessages.Remove(errorMessageId);
                         return "";
                     }
+                }
+
+                if (signalled == false)
+                {
+                    ThrowTimeoutException();
                 }
 
                 // With a 5000 ms timeout and 1200 ms already elapsed, the next wait is 3800 ms. A
@@ -725,6 +753,7 @@ namespace Zalbevan.LightroomPlugin
 
         internal static Socket ConnectToPort(String remoteAppName, String localAppName)
         {
+            Socket socket = null;
             try
             {
                 var port = ReadPortNumber(remoteAppName);
@@ -737,7 +766,7 @@ namespace Zalbevan.LightroomPlugin
 
                 Tracer.Trace($"Trying to connect {localAppName} to port {port}");
 
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 // The connection is always made to the IPv4 loopback address.
                 socket.Connect(new IPEndPoint(IPAddress.Loopback, port));
 
@@ -748,6 +777,7 @@ namespace Zalbevan.LightroomPlugin
             catch (Exception e)
             {
                 Tracer.Trace(e, "Trying to connect " + localAppName + " failed");
+                socket?.Close();
             }
 
             return null;

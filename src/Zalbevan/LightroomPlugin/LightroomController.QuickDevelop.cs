@@ -14,10 +14,9 @@ namespace Zalbevan.LightroomPlugin
         }
 
         /// <summary>
-        /// Clears the target collection first, so the nil check that follows always sees the
-        /// cleared state.
+        /// Sets the target collection when none is set, and clears it otherwise.
         /// </summary>
-        public void ToggleQuickCollection() => this.SendScript("catalog:clearTargetCollection() if catalog:getTargetCollection() == nil then catalog:setTargetCollection( 'com.adobe.ColorTemperature' ) else catalog:setTargetCollection( nil ) end");
+        public void ToggleQuickCollection() => this.SendScript("if catalog:getTargetCollection() == nil then catalog:setTargetCollection( 'com.adobe.ColorTemperature' ) else catalog:setTargetCollection( nil ) end");
 
         #endregion
     }

@@ -22,7 +22,7 @@ namespace Zalbevan.LightroomPlugin
         }
 
         /// <summary>
-        /// Goes through SetRating, so in colour mode this sends "nil" as a quoted label.
+        /// Goes through SetRating, so in colour mode this clears the label with nil.
         /// </summary>
         public void ClearRating() => this.SetRating('0');
 
@@ -35,10 +35,10 @@ namespace Zalbevan.LightroomPlugin
 
         public void SetRatingColor(Char rating)
         {
-            var colorRating = new String[] { "nil", "red", "yellow", "green", "blue", "purple" };
+            var colorRating = new String[] { "nil", "'red'", "'yellow'", "'green'", "'blue'", "'purple'" };
             // rating - '0' indexes the array, so only '0' to '5' are valid; any other character
-            // throws. '0' gives the text 'nil' in quotes.
-            var script = $"local photo = catalog:getTargetPhoto() photo:setRawMetadata('colorNameForLabel', '{colorRating[rating - '0']}')";
+            // throws. '0' gives nil, which clears the label.
+            var script = $"local photo = catalog:getTargetPhoto() photo:setRawMetadata('colorNameForLabel', {colorRating[rating - '0']})";
             this.SendScript(script);
         }
 

@@ -936,10 +936,11 @@ namespace Zalbevan.LightroomPlugin
 
         public void StopExportPresetsWatcher()
         {
-            // Handlers are only detached while a watcher exists with events enabled;
-            // EnableRaisingEvents itself is not changed here.
+            // Handlers are only detached while a watcher exists with events enabled, and then the
+            // watcher stops watching.
             if (this.watcher?.EnableRaisingEvents == true)
             {
+                this.watcher.EnableRaisingEvents = false;
                 this.watcher.Created -= this.OnExportPresetsWatcherEvent;
                 this.watcher.Renamed -= this.OnExportPresetsWatcherEvent;
                 this.watcher.Deleted -= this.OnExportPresetsWatcherEvent;
@@ -1036,11 +1037,12 @@ namespace Zalbevan.LightroomPlugin
 
             var path = match.Groups[1].Value;
             // The captured text, the full file path and the file name go into single-quoted script
-            // strings without escaping.
+            // strings, with their backslashes and quotes escaped.
+            String Quoted(String text) => text.Replace(@"\", @"\\").Replace("'", @"\'");
             var script = $" a = require 'ExportTask';" +
                          $" b=_PLUGIN;" +
                          $" c = catalog:getTargetPhoto();" +
-                         $" d = {{ {{ '{path}','{presetFilePath}','{presetName}'}} }};" +
+                         $" d = {{ {{ '{Quoted(path)}','{Quoted(presetFilePath)}','{Quoted(presetName)}'}} }};" +
                          $" a.processRenderedPhotos   " +
                          $"(nil ,{{exportSettings ={{LR_export_destinationType = 'custom', " +
                          $"LR_export_firstExport = true,\n LR_export_useSubfolder = false,\n LR_extensionCase = 'current',\n LR_initialSequenceNumber = 0,\n LR_metadata_keywordOptions = 'lightroomHierarchical',\n LR_reimportExportedPhoto = false,\n LR_removeLocationMetadata = false,\n LR_renamingTokensOn = true,\n LR_selectedTextFontName = 'Minion Pro',\n LR_selectedTextFontSize = 26,\n LR_size_doConstrain = false,\n LR_size_doNotEnlarge = true,\n LR_size_resizeType = 'pixels',\n LR_size_resolution = 200,\n LR_size_resolutionUnits = 'inch',\n LR_size_units = 'pixels',\n LR_textStyle = 'color',\n LR_textStyle_shadow = 'simple',\n LR_tokenCustomString = '',\n LR_tokens = '{{LR_tokens_yearMonthDay}}_{{LR_tokens_sequence}}',\n LR_truncateFilenamesPreset = 40}}," +
@@ -1777,7 +1779,8 @@ namespace Zalbevan.LightroomPlugin
         {
             maskToolId = String.Empty;
 
-            foreach (var tool in tools)
+            // A mask with no tool list has no tool to find.
+            foreach (var tool in tools ?? new List<Tool>())
             {
                 if (tool.Name != toolName)
                 {

@@ -1302,8 +1302,7 @@ namespace Zalbevan.LightroomPlugin
         {
             Tracer.Trace("Install: Installing plugin");
 
-            // The legacy file path is used as a directory and deleted recursively only when a
-            // directory of that name exists. A plain file is left in place.
+            // The legacy file is deleted where it exists.
             this.RemoveLegacyMaskingTextFile();
 
             try
@@ -1394,6 +1393,12 @@ namespace Zalbevan.LightroomPlugin
             foreach (var (sourceDirectoryName, extractedDirectoryName) in availablePaths)
             {
                 Tracer.Trace($"Uninstall_Internal: Removing plugin source files example: {sourceDirectoryName}");
+                if (File.Exists(extractedDirectoryName))
+                {
+                    File.Delete(extractedDirectoryName);
+                    continue;
+                }
+
                 if (!Directory.Exists(extractedDirectoryName))
                 {
                     Tracer.Trace($"Uninstall_Internal: \"{extractedDirectoryName}\" does not exist");
@@ -1401,9 +1406,21 @@ namespace Zalbevan.LightroomPlugin
                 }
 
                 Tracer.Trace($"Uninstall_Internal: Trying to remove \"{extractedDirectoryName}\" ...");
-                // The whole target directory is deleted recursively, including any user files
-                // placed there.
-                Directory.Delete(extractedDirectoryName, true);
+                // Only the files that Install copies there are deleted, and each folder of theirs
+                // that this leaves empty, so the user's own files stay.
+                foreach (var file in this.Assembly.GetFilesInFolder(sourceDirectoryName))
+                {
+                    var targetFile = Path.Combine(extractedDirectoryName, file.Substring(sourceDirectoryName.Length + 1));
+                    if (File.Exists(targetFile))
+                    {
+                        File.Delete(targetFile);
+                        var directory = Path.GetDirectoryName(targetFile);
+                        if (directory != extractedDirectoryName && !Directory.EnumerateFileSystemEntries(directory).Any())
+                        {
+                            Directory.Delete(directory);
+                        }
+                    }
+                }
             }
         }
 

@@ -60,8 +60,8 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
         private void SelectMaskingToolByActiveMask(String toolName)
         {
             // The displayed tool name is mapped back to an id within ActiveMask's tools; if it
-            // cannot be mapped, nothing runs.
-            if (!this.LightroomPlugin().Controller.TryFindToolIdByName(toolName, ActiveMask.Tools, out String id))
+            // cannot be mapped, or no buttons were listed yet, nothing runs.
+            if (!this.LightroomPlugin().Controller.TryFindToolIdByName(toolName, ActiveMask?.Tools, out String id))
             {
                 return;
             }
