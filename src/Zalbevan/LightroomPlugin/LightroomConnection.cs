@@ -236,6 +236,9 @@ namespace Zalbevan.LightroomPlugin
             if (_connectingDisconnecting.WaitOne(0) == true)
             {
                 _ = _connectingDisconnecting.Reset();
+                // The stop flag is cleared before the thread starts, so a Disconnect that comes
+                // before the thread runs still stops it.
+                _stopConnecting = false;
                 _ = StartNewTask(this.ConnectingThread);
                 return;
             }
@@ -261,12 +264,10 @@ namespace Zalbevan.LightroomPlugin
 
         private void ConnectingThread()
         {
-            // This closes any sockets left from an earlier run. It also sets the stop flag, so the
-            // flag is cleared right after.
-            this.Disconnect();
+            // This closes any sockets left from an earlier run.
+            this.CloseSockets();
 
             Tracer.Trace("Start connecting thread");
-            _stopConnecting = false;
 
             // Each pass makes one full connection lifetime. The loop reconnects after every loss
             // until Disconnect sets the stop flag, which also ends the waits and retries below.
