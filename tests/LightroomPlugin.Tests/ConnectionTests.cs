@@ -172,7 +172,7 @@ namespace LightroomPlugin.Tests
             Answer($"0$accent${new String('a', 22)}é\n0$split$");
             Thread.Sleep(200);
             Answer("half\n");
-            SpinWait.SpinUntil(() => connection.Notifications.Count == 4, 5000);
+            session.WaitFor(() => connection.Notifications.Count == 4);
             Assert.Equal(new[] { $"accent={new String('a', 22)}é", "split=half" }, connection.Notifications.Skip(2));
 
             connection.Send("note");
