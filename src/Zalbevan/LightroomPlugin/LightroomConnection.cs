@@ -27,11 +27,7 @@ namespace Zalbevan.LightroomPlugin
         private int _serverPort;
         private String _lastErrorMessage = "";
 
-        private EventHandler<EventArgs> _connected;
-        private EventHandler<EventArgs> _disconnected;
-        private EventHandler<LightroomErrorOccurredEventArgs> _errorOccurred;
-
-        private LightroomApplication _plugin;
+        private LightroomApplication _application;
         private readonly ManualResetEvent _connectingDisconnecting;
         private readonly ManualResetEvent _disconnectingFinished;
 
@@ -99,86 +95,11 @@ namespace Zalbevan.LightroomPlugin
 
         #region Events
 
-        public event EventHandler<EventArgs> Connected
-        {
-            add
-            {
-                // The handler list is swapped with compare-and-exchange and retried until no other
-                // thread changed it in between, so add and remove need no lock.
-                EventHandler<EventArgs> expected, received;
-                received = _connected;
-                do
-                {
-                    expected = received;
-                    var desired = expected is null ? value : (EventHandler<EventArgs>)Delegate.Combine(expected, value);
-                    received = Interlocked.CompareExchange(ref _connected, desired, expected);
-                } while (received != expected);
-            }
-            remove
-            {
-                EventHandler<EventArgs> expected, received;
-                received = _connected;
-                do
-                {
-                    expected = received;
-                    // Removing a handler that was never added leaves the list unchanged.
-                    var desired = (EventHandler<EventArgs>)Delegate.Remove(expected, value);
-                    received = Interlocked.CompareExchange(ref _connected, desired, expected);
-                } while (received != expected);
-            }
-        }
+        public event EventHandler<EventArgs> Connected;
 
-        public event EventHandler<EventArgs> Disconnected
-        {
-            add
-            {
-                EventHandler<EventArgs> expected, received;
-                received = _disconnected;
-                do
-                {
-                    expected = received;
-                    var desired = expected is null ? value : (EventHandler<EventArgs>)Delegate.Combine(expected, value);
-                    received = Interlocked.CompareExchange(ref _disconnected, desired, expected);
-                } while (received != expected);
-            }
-            remove
-            {
-                EventHandler<EventArgs> expected, received;
-                received = _disconnected;
-                do
-                {
-                    expected = received;
-                    var desired = (EventHandler<EventArgs>)Delegate.Remove(expected, value);
-                    received = Interlocked.CompareExchange(ref _disconnected, desired, expected);
-                } while (received != expected);
-            }
-        }
+        public event EventHandler<EventArgs> Disconnected;
 
-        public event EventHandler<LightroomErrorOccurredEventArgs> ErrorOccurred
-        {
-            add
-            {
-                EventHandler<LightroomErrorOccurredEventArgs> expected, received;
-                received = _errorOccurred;
-                do
-                {
-                    expected = received;
-                    var desired = expected is null ? value : (EventHandler<LightroomErrorOccurredEventArgs>)Delegate.Combine(expected, value);
-                    received = Interlocked.CompareExchange(ref _errorOccurred, desired, expected);
-                } while (received != expected);
-            }
-            remove
-            {
-                EventHandler<LightroomErrorOccurredEventArgs> expected, received;
-                received = _errorOccurred;
-                do
-                {
-                    expected = received;
-                    var desired = (EventHandler<LightroomErrorOccurredEventArgs>)Delegate.Remove(expected, value);
-                    received = Interlocked.CompareExchange(ref _errorOccurred, desired, expected);
-                } while (received != expected);
-            }
-        }
+        public event EventHandler<LightroomErrorOccurredEventArgs> ErrorOccurred;
 
         #endregion
 
@@ -230,7 +151,7 @@ namespace Zalbevan.LightroomPlugin
 
         public void Connect(LightroomApplication app)
         {
-            _plugin = app;
+            _application = app;
             // The event is signalled only while no connecting thread runs. Resetting it makes
             // further calls do nothing until that thread ends and sets it again.
             if (_connectingDisconnecting.WaitOne(0) == true)
@@ -277,7 +198,7 @@ namespace Zalbevan.LightroomPlugin
                 {
                     // The plug-in side is tried only while the client application runs. Its port
                     // comes from the "LDSynchronizeServer" port file.
-                    while ((_plugin as ClientApplication).IsRunning() == false && _stopConnecting == false)
+                    while (_application.IsRunning() == false && _stopConnecting == false)
                     {
                         Thread.Sleep(100);
                     }
@@ -328,7 +249,7 @@ namespace Zalbevan.LightroomPlugin
                 IsConnected = true;
 
                 this.OnConnected();
-                _connected?.Invoke(this, new EventArgs());
+                Connected?.Invoke(this, new EventArgs());
                 // From here on, a PING is sent on a 2000 ms timer while the link is idle.
                 _pingTimer.Start();
 
@@ -343,7 +264,7 @@ namespace Zalbevan.LightroomPlugin
 
                 IsConnected = false;
                 this.OnDisconnected();
-                _disconnected?.Invoke(this, new EventArgs());
+                Disconnected?.Invoke(this, new EventArgs());
             }
 
             Tracer.Trace("Finish connecting thread");
@@ -409,7 +330,7 @@ namespace Zalbevan.LightroomPlugin
 
                     try
                     {
-                        this.ParsingMessage(requestMessage);
+                        this.ParseMessage(requestMessage);
                     }
                     catch (Exception exception)
                     {
@@ -430,13 +351,13 @@ namespace Zalbevan.LightroomPlugin
                 _ = _disconnectingFinished.Set();
             }
         }
-        private void ParsingMessage(String message)
+        private void ParseMessage(String message)
         {
             Tracer.Trace($"Received message: {message.GetExtract()}");
 
             // Each line has the form "id$payload". An index below 1 means there is no '$' or the
             // id is empty, so the line is dropped.
-            var index = message.IndexOf('\x24');
+            var index = message.IndexOf('$');
             if (index < 1)
             {
                 Tracer.Warning("Invalid message");
@@ -456,7 +377,7 @@ namespace Zalbevan.LightroomPlugin
             if (messageId == 0)
             {
                 // Notification
-                index = payload.IndexOf('\x24');
+                index = payload.IndexOf('$');
                 // The notification name must be non-empty. The parameter may be empty, as in
                 // "0$Refresh$".
                 if (index < 1)
@@ -482,7 +403,7 @@ namespace Zalbevan.LightroomPlugin
             {
                 Tracer.Trace($"Message is error <{payload}>");
                 _lastErrorMessage = payload;
-                this._errorOccurred?.Invoke(this, new LightroomErrorOccurredEventArgs(payload));
+                this.ErrorOccurred?.Invoke(this, new LightroomErrorOccurredEventArgs(payload));
             }
 
             lock (_receivedMessages)
@@ -581,7 +502,7 @@ namespace Zalbevan.LightroomPlugin
             // keeps ids distinct across threads. Id 0 marks fire-and-forget, the same value the
             // peer uses for notifications.
             var messageId = wantsResponse ? Interlocked.Increment(ref _sentMessageId) : 0;
-            message = $"{messageId}\x24{message}";
+            message = $"{messageId}${message}";
 
             try
             {
@@ -690,7 +611,7 @@ namespace Zalbevan.LightroomPlugin
 
         #region Ping
 
-        private void PingTimerElapsed(Object s, ElapsedEventArgs e)
+        private void PingTimerElapsed(Object sender, ElapsedEventArgs e)
         {
             this.SendPing();
         }
