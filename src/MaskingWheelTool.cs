@@ -419,7 +419,7 @@ class MaskingWheelTool : WheelToolGeneric
 
                     if (String.IsNullOrEmpty(toolId))
                     {
-                        var allMasks = this.Controller.Masks2;
+                        var allMasks = this.Controller.Masks;
                         // Actions are cleared only when the controller reports no masks. Otherwise
                         // the previous list is kept as it stands.
                         var noMasks = allMasks == null ? EmbeddedData.GetInt(1) != 0 : allMasks.Count == EmbeddedData.GetInt(1);

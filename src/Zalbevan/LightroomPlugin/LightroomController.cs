@@ -95,7 +95,7 @@ namespace Zalbevan.LightroomPlugin
         /// Keys are mask type or subtype names (localized after UpdateLocalizedMaskToolNames);
         /// values are the tool identifiers used by the script side.
         /// </summary>
-        private Dictionary<String, String> maskingModeMasksToMasksMaskToolTypeMaskMap;
+        private Dictionary<String, String> localizedMaskToolNames;
 
         private PluginActionParameter[] quickDevelopAdjustImageParameters;
 
@@ -119,7 +119,7 @@ namespace Zalbevan.LightroomPlugin
 
         #region [Internal properties]
 
-        internal List<Mask> Masks2 { get; set; }
+        internal List<Mask> Masks { get; set; }
 
         internal String CachedMaskId { get; set; }
 
@@ -143,7 +143,7 @@ namespace Zalbevan.LightroomPlugin
 
             // Initial keys use enum names, except the radial gradient key, which uses its display
             // name "Radial Gradient". UpdateLocalizedMaskToolNames replaces the whole dictionary.
-            this.maskingModeMasksToMasksMaskToolTypeMaskMap = new Dictionary<String, String>()
+            this.localizedMaskToolNames = new Dictionary<String, String>()
             {
                 { MaskType.Gradient.ToString(), "linear_gradient" },
                 { MaskType.Brush.ToString(), "brush" },
@@ -180,11 +180,11 @@ namespace Zalbevan.LightroomPlugin
         /// Returns NaN instead of throwing when parsing fails. Callers that do arithmetic on the
         /// result therefore carry the NaN through.
         /// </summary>
-        private Double StringToDouble(String e)
+        private Double StringToDouble(String text)
         {
             // Signs, a decimal point and thousands separators are accepted, with the dot-separator
             // culture.
-            if (!Double.TryParse(e, NumberStyles.Float | NumberStyles.AllowThousands, this.cultureInvariant, out var result))
+            if (!Double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, this.cultureInvariant, out var result))
             {
                 return double.NaN;
             }
@@ -506,16 +506,16 @@ namespace Zalbevan.LightroomPlugin
                 var script =
                     " local a='" + adjustment + "' local preset=catalog:getTargetPhoto():getDevelopPresetList()[1][a] catalog:getTargetPhoto():getDevelopSettings()[a]='preset'";
 
-                var pipes = this.SendScript(script, waitForResult: true).Split(new Char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                var values = this.SendScript(script, waitForResult: true).Split(new Char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 // The reply must be exactly two space-separated numbers, otherwise this throws.
                 // The error is not cached, so the next call asks again.
-                if (pipes.Length != 2)
+                if (values.Length != 2)
                 {
                     throw new Exception("Error in RetrieveChangeIncrement()");
                 }
                 // Base-2 log of the ratio of the second number to the first. For example, "10 20"
                 // gives (ln 20 - ln 10) / ln 2 = 1, and "25 100" gives 2.
-                this.prefAdjustmentValueIncrement = (Math.Log(this.StringToDouble(pipes[1])) - Math.Log(this.StringToDouble(pipes[0]))) / Math.Log(2);
+                this.prefAdjustmentValueIncrement = (Math.Log(this.StringToDouble(values[1])) - Math.Log(this.StringToDouble(values[0]))) / Math.Log(2);
             }
             return this.prefAdjustmentValueIncrement;
         }
@@ -636,14 +636,14 @@ namespace Zalbevan.LightroomPlugin
                 return this.cropAspectRatios;
             }
 
-            var cropASpectRatios = new List<PluginActionParameter>();
+            var aspectRatios = new List<PluginActionParameter>();
 
             void AddNameParameter(String name, String prettyName = null)
             {
                 // When no pretty name is given, dots in the name are replaced with underscores.
                 // None of the names listed contain a dot, so they pass through unchanged.
                 prettyName = String.IsNullOrEmpty(prettyName) ? name.Replace(".", "_") : prettyName;
-                cropASpectRatios.Add(new PluginActionParameter(name, prettyName ?? "", "LrMonitorImageProcessingCustomAspectRatio"));
+                aspectRatios.Add(new PluginActionParameter(name, prettyName ?? "", "LrMonitorImageProcessingCustomAspectRatio"));
             }
 
             AddNameParameter("original");
@@ -657,7 +657,7 @@ namespace Zalbevan.LightroomPlugin
             AddNameParameter("lrcBtnGridRatioFiveByFour");
             AddNameParameter("lrcBtnGridCustomAspectRatio");
 
-            return this.cropAspectRatios = cropASpectRatios.ToArray();
+            return this.cropAspectRatios = aspectRatios.ToArray();
         }
 
         public void ResetCrop()
@@ -798,34 +798,34 @@ namespace Zalbevan.LightroomPlugin
             }
 
             var localPresets = new List<PluginActionParameter>();
-            var theDictionary = new Dictionary<String, String>();
+            var presetUuidsByKey = new Dictionary<String, String>();
             // The key is "folder/name". When two presets share a key, the first one wins and later
             // ones are skipped.
             foreach (var preset in parsedPresets)
             {
-                if (theDictionary.ContainsKey(this.GetPresetKey(preset)))
+                if (presetUuidsByKey.ContainsKey(this.GetPresetKey(preset)))
                 {
                     continue;
                 }
 
-                theDictionary.Add(this.GetPresetKey(preset), preset.Uuid);
+                presetUuidsByKey.Add(this.GetPresetKey(preset), preset.Uuid);
                 localPresets.Add(this.CreatePresetParameter(preset));
             }
 
             Tracer.Trace($"{parsedPresets.Count} presets returned.");
             // The map and the array are assigned only after the whole list has been built, so
             // readers never see a half-filled map.
-            this.developPresetsByUniqueName = theDictionary;
+            this.developPresetsByUniqueName = presetUuidsByKey;
             this.loadedPresets = localPresets.ToArray();
         }
 
         internal PluginActionParameter CreatePresetParameter(FolderEntry preset)
         {
-            var url = this.GetPresetKey(preset);
-            var pluginActionParameterName = this.GetPresetValue(preset);
+            var key = this.GetPresetKey(preset);
+            var groupName = this.GetPresetValue(preset);
             // Parameter name is the key, the display text is the preset name, and the group is
             // "LrDevelopPresets-" plus the folder name.
-            return new PluginActionParameter(url, preset.Name, pluginActionParameterName);
+            return new PluginActionParameter(key, preset.Name, groupName);
         }
 
         internal String GetPresetValue(FolderEntry preset) => this.PrefixPresetValue(preset.FolderName);
@@ -880,9 +880,9 @@ namespace Zalbevan.LightroomPlugin
                 this.loadedExportPresets = LoadExportPresets();
                 this.EventRaised?.Invoke(this, new LightroomEventEventArgs("EXPORTPRESETS", String.Empty));
             }
-            catch (Exception eta)
+            catch (Exception ex)
             {
-                Tracer.Trace("Exception occured while handling file watched event", eta);
+                Tracer.Trace("Exception occured while handling file watched event", ex);
             }
         }
 
@@ -994,12 +994,12 @@ namespace Zalbevan.LightroomPlugin
                         continue;
                     }
 
-                    var ratePreset = new PluginActionParameter(
+                    var exportPreset = new PluginActionParameter(
                                          currentFileInfo.FullName.Substring(prefixLength)
                                          , Path.GetFileNameWithoutExtension(currentFileInfo.Name)
                                          , "LOCTemplates-" + currentDirectoryInfo.Name);
 
-                    presets.Add(ratePreset);
+                    presets.Add(exportPreset);
                 }
 
                 // Subfolders are scanned after the files of the current folder, depth first.
@@ -1456,7 +1456,7 @@ namespace Zalbevan.LightroomPlugin
         /// <summary>
         /// Returns the live dictionary, so callers see it replaced after a localization update.
         /// </summary>
-        public Dictionary<String, String> GetLocalizedMaskToolsNames() => this.maskingModeMasksToMasksMaskToolTypeMaskMap;
+        public Dictionary<String, String> GetLocalizedMaskToolsNames() => this.localizedMaskToolNames;
 
         /// <summary>
         /// Localized strings become the keys. If two resources translate to the same text, Add
@@ -1464,7 +1464,7 @@ namespace Zalbevan.LightroomPlugin
         /// </summary>
         public void UpdateLocalizedMaskToolNames(LocalizationEngine localization)
         {
-            this.maskingModeMasksToMasksMaskToolTypeMaskMap = new Dictionary<String, String>()
+            this.localizedMaskToolNames = new Dictionary<String, String>()
             {
                 { localization.GetString(MaskType.Gradient.ToString()), "linear_gradient" },
                 { localization.GetString(MaskType.Brush.ToString()), "brush" },
@@ -1532,10 +1532,10 @@ namespace Zalbevan.LightroomPlugin
         {
             if (!getCachedMasks)
             {
-                return this.Masks2 = this.DeserializeMasks(this.GetSerializedMasks());
+                return this.Masks = this.DeserializeMasks(this.GetSerializedMasks());
             }
 
-            return this.Masks2;
+            return this.Masks;
         }
 
         public Mask GetCachedMask() => this.GetCachedMask(this.CachedMaskId);
@@ -1546,9 +1546,9 @@ namespace Zalbevan.LightroomPlugin
         /// </summary>
         public Mask GetCachedMask(String maskId)
         {
-            if (this.Masks2 != null && this.Masks2.Any())
+            if (this.Masks != null && this.Masks.Any())
             {
-                foreach (var mask in this.Masks2)
+                foreach (var mask in this.Masks)
                 {
                     if (mask.Id == maskId)
                     {
@@ -1566,9 +1566,9 @@ namespace Zalbevan.LightroomPlugin
         /// </summary>
         public Tool GetCachedMaskTool(String maskToolId)
         {
-            if (this.Masks2 != null && this.Masks2.Any())
+            if (this.Masks != null && this.Masks.Any())
             {
-                foreach (var mask in this.Masks2)
+                foreach (var mask in this.Masks)
                 {
                     // Assumes each mask's Tools list is non-null.
                     foreach (var maskTool in mask.Tools)
@@ -1584,18 +1584,18 @@ namespace Zalbevan.LightroomPlugin
         }
 
         /// <summary>
-        /// MakeStr quotes each non-empty argument, so an empty subtype drops out of the call.
+        /// QuoteArguments quotes each non-empty argument, so an empty subtype drops out of the call.
         /// </summary>
         public void CreateNewMask(String maskType, String maskSubType = "")
         {
             var script = "L=require'LOC_ExtensionsFunctions' L:createMask(";
-            this.SendScript(script + this.MakeStr(maskType, maskSubType) + ")");
+            this.SendScript(script + this.QuoteArguments(maskType, maskSubType) + ")");
         }
 
         public void AddToCurrentMask(String maskType, String maskSubType)
         {
             var script = "L=require'LOC_ExtensionsFunctions' L:jointMask(";
-            this.SendScript(script + this.MakeStr(maskType, maskSubType) + ")");
+            this.SendScript(script + this.QuoteArguments(maskType, maskSubType) + ")");
         }
 
         /// <summary>
@@ -1612,7 +1612,7 @@ namespace Zalbevan.LightroomPlugin
         public void SubstractFromCurrentMask(String maskType, String maskSubType)
         {
             var script = "L=require'LOC_ExtensionsFunctions' L:subtractMask(";
-            this.SendScript(script + this.MakeStr(maskType, maskSubType) + ")");
+            this.SendScript(script + this.QuoteArguments(maskType, maskSubType) + ")");
         }
 
         public void IntersectWithCurrentMask(String maskTypeAndSubtype) => this.SendScript("J=require'LOC_ExtensionsFunctions':intersectMask('" + maskTypeAndSubtype + "')");
@@ -1620,7 +1620,7 @@ namespace Zalbevan.LightroomPlugin
         public void IntersectWithCurrentMask(String maskType, String maskSubType)
         {
             var script = "L=require'LOC_ExtensionsFunctions' L:intersectMask(";
-            this.SendScript(script + this.MakeStr(maskType, maskSubType) + ")");
+            this.SendScript(script + this.QuoteArguments(maskType, maskSubType) + ")");
         }
 
         public void SelectMaskingTool(String toolId) => this.SendScript("T=require'LOC_ExtensionsFunctions' T:setCurrentTool('" + toolId + "')");
@@ -1691,14 +1691,14 @@ namespace Zalbevan.LightroomPlugin
             {
                 // FindIndex returns -1 for no match, so the index is -2 when nothing matches and
                 // -1 when the active mask is first.
-                var index = this.Masks2.FindIndex(this.ActiveMaskPredicate) - 1;
+                var index = this.Masks.FindIndex(this.ActiveMaskPredicate) - 1;
                 if (index < 0)
                 {
                     // When the first mask (or none) is active, the second cached mask is selected,
                     // if there is one.
-                    if (this.Masks2.Count > 1)
+                    if (this.Masks.Count > 1)
                     {
-                        this.SendScript("W=require'LOC_ExtensionsFunctions' W:deleteActiveMask() W:selectMask('" + this.Masks2[1].Id + "')");
+                        this.SendScript("W=require'LOC_ExtensionsFunctions' W:deleteActiveMask() W:selectMask('" + this.Masks[1].Id + "')");
                         return;
                     }
 
@@ -1706,7 +1706,7 @@ namespace Zalbevan.LightroomPlugin
                     return;
                 }
 
-                this.SendScript("W=require'LOC_ExtensionsFunctions' W:deleteActiveMask() W:selectMask('" + this.Masks2[index].Id + "')");
+                this.SendScript("W=require'LOC_ExtensionsFunctions' W:deleteActiveMask() W:selectMask('" + this.Masks[index].Id + "')");
             }
             catch (Exception e)
             {
@@ -1723,20 +1723,20 @@ namespace Zalbevan.LightroomPlugin
             maskId = String.Empty;
             maskToolId = String.Empty;
 
-            var theNameWeJustGot = maskAndToolName.Split(new[] { separator }, StringSplitOptions.None);
-            var gottenMaskName = theNameWeJustGot[0];
-            var gottenToolName = theNameWeJustGot[1];
+            var names = maskAndToolName.Split(new[] { separator }, StringSplitOptions.None);
+            var maskName = names[0];
+            var toolName = names[1];
 
             // Masks are matched by exact name. The first mask with that name that also holds the
             // named tool wins.
             foreach (var mask in masks)
             {
-                if (mask.Name != gottenMaskName)
+                if (mask.Name != maskName)
                 {
                     continue;
                 }
 
-                if (this.TryFindToolIdByName(gottenToolName, mask.Tools, out maskToolId))
+                if (this.TryFindToolIdByName(toolName, mask.Tools, out maskToolId))
                 {
                     maskId = mask.Id;
                     return true;
@@ -1746,7 +1746,7 @@ namespace Zalbevan.LightroomPlugin
             return false;
         }
 
-        internal Boolean TryGetMaskIdByName(String maskName, out String maskId) => this.TryFindMaskIdByName(maskName, this.Masks2, out maskId);
+        internal Boolean TryGetMaskIdByName(String maskName, out String maskId) => this.TryFindMaskIdByName(maskName, this.Masks, out maskId);
 
         internal Boolean TryFindMaskIdByName(String maskName, List<Mask> masks, out String maskId)
         {
@@ -1770,7 +1770,7 @@ namespace Zalbevan.LightroomPlugin
             return false;
         }
 
-        internal Boolean TryFindCachedMaskIdByName(String maskName, out String maskId) => this.TryFindMaskIdByName(maskName, this.Masks2, out maskId);
+        internal Boolean TryFindCachedMaskIdByName(String maskName, out String maskId) => this.TryFindMaskIdByName(maskName, this.Masks, out maskId);
 
         /// <summary>
         /// The first tool with an exact name match wins. Tools must not be null.
@@ -1799,30 +1799,29 @@ namespace Zalbevan.LightroomPlugin
         /// ("Brush", "") gives "\"Brush\"" and ("RangeMask", "Color") gives "\"RangeMask\"
         /// \"Color\"".
         /// </summary>
-        private String MakeStr(params String[] array)
+        private String QuoteArguments(params String[] arguments)
         {
-            var bigBrain = new StringBuilder();
-            for (var index = 0; index < array.Length; index += 1)
+            var builder = new StringBuilder();
+            for (var index = 0; index < arguments.Length; index += 1)
             {
-                var s = array[index];
-                if (String.IsNullOrEmpty(s))
+                var argument = arguments[index];
+                if (String.IsNullOrEmpty(argument))
                 {
                     continue;
                 }
-                var theBrain = bigBrain;
-                theBrain.Append($"\"{s}\" ");
+                builder.Append($"\"{argument}\" ");
             }
             // Drops the final space. At least one argument must be non-empty, otherwise the length
             // is -1 and ToString throws.
-            return bigBrain.ToString(0, bigBrain.Length - 1);
+            return builder.ToString(0, builder.Length - 1);
         }
 
         /// <summary>
         /// Compares with CachedMaskId as it is at the time of the call.
         /// </summary>
-        private Boolean ActiveMaskPredicate(Mask a)
+        private Boolean ActiveMaskPredicate(Mask mask)
         {
-            return a.Id == this.CachedMaskId;
+            return mask.Id == this.CachedMaskId;
         }
 
         /// <summary>
@@ -1830,7 +1829,7 @@ namespace Zalbevan.LightroomPlugin
         /// </summary>
         private void ClearMasksCache()
         {
-            this.Masks2 = null;
+            this.Masks = null;
             this.CachedMaskId = null;
             this.CachedMaskToolId = null;
         }

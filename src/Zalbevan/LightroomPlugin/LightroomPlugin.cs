@@ -169,7 +169,7 @@ namespace Zalbevan.LightroomPlugin
 
         private void OnMaskSettingChanged(Object sender, String json)
         {
-            this.lightroomController.Masks2 = this.lightroomController.DeserializeMasks(json);
+            this.lightroomController.Masks = this.lightroomController.DeserializeMasks(json);
         }
 
         private void OnMaskToolSettingChanged(Object sender, String maskId)
