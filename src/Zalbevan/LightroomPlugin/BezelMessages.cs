@@ -15,8 +15,8 @@ namespace Zalbevan.LightroomPlugin
         public const String ToggleDevelopModule = "$$$/AgApplication/Menu/Window/Develop/Key=D";
         public const String ColorgradingWheelIsInAdvanced = "$$$/AgDevelop/Menu/ColorGrading/Advanced/Key=Ctrl + Alt + G";
 
-        public const String EnableTValueTracking = "require'LOC_ExtensionsFunctions':setValueSync(true) LrDialogs.showBezel(\"Value sync on\")";
-        public const String DisableTValueTracking = "require'LOC_ExtensionsFunctions':setValueSync(false) LrDialogs.showBezel(\"Value sync off\")";
+        public const String EnableValueTracking = "require'LOC_ExtensionsFunctions':setValueSync(true) LrDialogs.showBezel(\"Value sync on\")";
+        public const String DisableValueTracking = "require'LOC_ExtensionsFunctions':setValueSync(false) LrDialogs.showBezel(\"Value sync off\")";
 
         public const String NameDebounceConfigFile = "DebounceInMs.txt";
         public const Int32 DefaultDebounceInMs = 300;

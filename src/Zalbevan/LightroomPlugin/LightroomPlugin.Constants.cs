@@ -12,7 +12,7 @@ namespace Zalbevan.LightroomPlugin
         private const String developModuleName = "develop";
         private const String developToolCropMode = "crop";
         private const String developToolUprightMode = "upright";
-        private const String modeGradient = "masking";
+        private const String modeMasking = "masking";
 
         private static readonly String[] modesToIgnore = { "dust", "redeye", "gradient", "circularGradient" };
 
@@ -50,7 +50,7 @@ namespace Zalbevan.LightroomPlugin
         #region Resets
 
         /// <summary>
-        /// Every reset command is this 26-character prefix followed by a Lightroom setting name.
+        /// Every reset command is this prefix followed by a Lightroom setting name.
         /// </summary>
         private const String resetCommandPrefix = "lr_reset_adjustment_value_";
 

@@ -237,11 +237,11 @@ namespace Zalbevan.LightroomPlugin
                 || modeName == modesToIgnore[3];
         }
 
-        public Boolean SetCurrentMode(String modeName, Boolean checkIfModeAlreadySetted)
+        public Boolean SetCurrentMode(String modeName, Boolean checkIfModeAlreadySet)
         {
-            if (checkIfModeAlreadySetted)
+            if (checkIfModeAlreadySet)
             {
-                // if mode is already setted, return true;
+                // if mode is already set, return true;
                 if (this.CurrentModeOrSubmode.Name.EqualsNoCase(modeName))
                 {
                     return true;
@@ -547,10 +547,9 @@ namespace Zalbevan.LightroomPlugin
                 #region Reset adjustments
 
                 case var adjustment when resetAdjustmentCommands.Contains(adjustment):
-                    // The adjustment name is whatever follows the first 26 characters of the
-                    // command, so every entry in resetAdjustmentCommands must share one
-                    // 26-character prefix.
-                    this.lightroomController.ResetAdjustmentValue(commandName.Substring(26));
+                    // The adjustment name is whatever follows the reset command prefix, which
+                    // every entry in resetAdjustmentCommands shares.
+                    this.lightroomController.ResetAdjustmentValue(commandName.Substring(resetCommandPrefix.Length));
                     break;
 
                 // With a null parameter, which is how panel resets call back into RunCommand, the
@@ -558,19 +557,19 @@ namespace Zalbevan.LightroomPlugin
                 case var gradingAdjustment when colorGradingAdjustmentCommands.Contains(gradingAdjustment):
                     if (parameter == null)
                     {
-                        this.SelectColorGradingViewForAdjustment(commandName.Substring(26));
+                        this.SelectColorGradingViewForAdjustment(commandName.Substring(resetCommandPrefix.Length));
                     }
 
-                    this.lightroomController.ResetAdjustmentValue(commandName.Substring(26));
+                    this.lightroomController.ResetAdjustmentValue(commandName.Substring(resetCommandPrefix.Length));
                     break;
 
                 // The reset target comes from the dictionary value. The view lookup still uses the
-                // 26-character suffix of the command name, and if that suffix is in no grading
-                // list, no view is selected.
+                // command name after the prefix, and if that name is in no grading list, no view is
+                // selected.
                 case var gradingCommand when colorGradingResetCommands.TryGetValue(gradingCommand, out var gradingAdjustmentName):
                     if (parameter == null)
                     {
-                        this.SelectColorGradingViewForAdjustment(commandName.Substring(26));
+                        this.SelectColorGradingViewForAdjustment(commandName.Substring(resetCommandPrefix.Length));
                     }
 
                     this.lightroomController.ResetAdjustmentValue(gradingAdjustmentName);
@@ -824,11 +823,11 @@ namespace Zalbevan.LightroomPlugin
                 #region HSL
 
                 case "lr_hsl_previous":
-                    this.ClientApplication.SendKeyboardShortcut('\u0050', ModifierKey.None);
+                    this.ClientApplication.SendKeyboardShortcut('P', ModifierKey.None);
                     break;
 
                 case "lr_hsl_next":
-                    this.ClientApplication.SendKeyboardShortcut('\u004e', ModifierKey.None);
+                    this.ClientApplication.SendKeyboardShortcut('N', ModifierKey.None);
                     break;
 
                 #endregion
@@ -919,37 +918,37 @@ namespace Zalbevan.LightroomPlugin
                 case nameof(createNewGradientMask):
                     // Person and gradient masks first switch to the masking mode, unless it is
                     // already current, before the new mask is created.
-                    this.SetCurrentMode(modeGradient, checkIfModeAlreadySetted: true);
+                    this.SetCurrentMode(modeMasking, checkIfModeAlreadySet: true);
                     this.lightroomController.CreateNewMask(createNewGradientMask, createNewSubMenuLinearGradient);
                     break;
 
                 case nameof(createNewRadialGradientMask):
-                    this.SetCurrentMode(modeGradient, checkIfModeAlreadySetted: true);
+                    this.SetCurrentMode(modeMasking, checkIfModeAlreadySet: true);
                     this.lightroomController.CreateNewMask(createNewGradientMask, createNewSubMenuRadialGradient);
                     break;
 
                 case nameof(createNewPersonSelectMask):
-                    this.SetCurrentMode(modeGradient, checkIfModeAlreadySetted: true);
+                    this.SetCurrentMode(modeMasking, checkIfModeAlreadySet: true);
                     this.lightroomController.CreateNewMask(createNewPersonSelectMask, createNewSubMenuMask);
                     break;
 
                 case nameof(createNewPersonHead):
-                    this.SetCurrentMode(modeGradient, checkIfModeAlreadySetted: true);
+                    this.SetCurrentMode(modeMasking, checkIfModeAlreadySet: true);
                     this.lightroomController.CreateNewMask(createNewPersonSelectMask, createNewSubMenuHead);
                     break;
 
                 case nameof(createNewPersonSkin):
-                    this.SetCurrentMode(modeGradient, checkIfModeAlreadySetted: true);
+                    this.SetCurrentMode(modeMasking, checkIfModeAlreadySet: true);
                     this.lightroomController.CreateNewMask(createNewPersonSelectMask, createNewSubMenuSkin);
                     break;
 
                 case nameof(createNewPersonClothesAccessories):
-                    this.SetCurrentMode(modeGradient, checkIfModeAlreadySetted: true);
+                    this.SetCurrentMode(modeMasking, checkIfModeAlreadySet: true);
                     this.lightroomController.CreateNewMask(createNewPersonSelectMask, createNewSubMenuClothes);
                     break;
 
                 case nameof(createNewPersonHair):
-                    this.SetCurrentMode(modeGradient, checkIfModeAlreadySetted: true);
+                    this.SetCurrentMode(modeMasking, checkIfModeAlreadySet: true);
                     this.lightroomController.CreateNewMask(createNewPersonSelectMask, createNewSubMenuHair);
                     break;
 
@@ -974,7 +973,7 @@ namespace Zalbevan.LightroomPlugin
                 #region Hidden commands
 
                 case nameof(hiddenCommandTab):
-                    this.lightroomController.SelectTool(modeGradient);
+                    this.lightroomController.SelectTool(modeMasking);
                     break;
 
                 case "zoomin":
@@ -1193,13 +1192,13 @@ namespace Zalbevan.LightroomPlugin
         {
             this.ValueSyncEnabled = true;
             // The value-tracking script shows an info bezel with no timeout.
-            this.lightroomController.SendScript(BezelMessages.EnableTValueTracking, false, bezelTimeoutInfinite);
+            this.lightroomController.SendScript(BezelMessages.EnableValueTracking, false, bezelTimeoutInfinite);
         }
 
         private void DisableValueSync()
         {
             this.ValueSyncEnabled = false;
-            this.lightroomController.SendScript(BezelMessages.DisableTValueTracking, false, bezelTimeoutInfinite);
+            this.lightroomController.SendScript(BezelMessages.DisableValueTracking, false, bezelTimeoutInfinite);
             // Clearing the cache also sends null change notifications, so the displayed values
             // reset.
             this.ClearActivePhotoAdjustmentsValues();
@@ -1267,8 +1266,8 @@ namespace Zalbevan.LightroomPlugin
 
                 // On macOS a "Roaming" segment is added to the application data folder so that it
                 // points at the place where the editor-side script writes its log.
-                var wasLogInRoaming = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + (Helpers.IsMacintosh() ? Path.DirectorySeparatorChar.ToString() + "Roaming" : String.Empty);
-                var lrPluginLogFilePath = Path.Combine(wasLogInRoaming, BezelMessages.FolderName, "Lightroompluginlogging.txt");
+                var logParentDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + (Helpers.IsMacintosh() ? Path.DirectorySeparatorChar.ToString() + "Roaming" : String.Empty);
+                var lrPluginLogFilePath = Path.Combine(logParentDirectory, BezelMessages.FolderName, "Lightroompluginlogging.txt");
                 Tracer.Trace($"AddLoggingFooter: {lrPluginLogFilePath} -> {Tracer.GetLogFileDirectory()}");
 
                 if (File.Exists(lrPluginLogFilePath))
@@ -1276,7 +1275,7 @@ namespace Zalbevan.LightroomPlugin
                     // Moving the file and then deleting its folder without recursion throws if
                     // anything else is left in that folder. The catch only traces the failure.
                     File.Move(lrPluginLogFilePath, Path.Combine(Tracer.GetLogFileDirectory(), "Lightroom Logging " + Tracer.GetDateTime() + ".txt"));
-                    Directory.Delete(Path.Combine(wasLogInRoaming, BezelMessages.FolderName));
+                    Directory.Delete(Path.Combine(logParentDirectory, BezelMessages.FolderName));
 
                     Tracer.Trace("AddLoggingFooter: ... Plugin logging file moved");
                 }
