@@ -11,7 +11,7 @@ class MaskingWheelTool : WheelToolGeneric
 {
     private LightroomController _controller;
 
-    private LightroomController.MaskingMode _prevMaskingMode;
+    private LightroomController.MaskingMode _maskingMode;
 
     private Timer _timer;
 
@@ -36,9 +36,9 @@ class MaskingWheelTool : WheelToolGeneric
 
         this._timer.Elapsed += this.TimerOnElapsed;
 
-        // LoadActions and the SelectAction choice below both switch on _prevMaskingMode, so it
+        // LoadActions and the SelectAction choice below both switch on _maskingMode, so it
         // must be captured from the controller first.
-        this._prevMaskingMode = this.Controller.CurrentMaskingMode;
+        this._maskingMode = this.Controller.CurrentMaskingMode;
 
         this.LoadActions();
 
@@ -58,9 +58,9 @@ class MaskingWheelTool : WheelToolGeneric
 
         // Subscriptions come after the first Draw, so the initial list is already built before any
         // controller callback can reload it.
-        this.Controller.MaskSettingChanged += this.OnMaskingToolUpdated;
-        this.Controller.MaskToolSettingChanged += this.OnMaskUpdated;
-        this.Controller.MaskToolSelected += this.OnMaskingModeChanged;
+        this.Controller.MaskSettingChanged += this.OnMaskSettingChanged;
+        this.Controller.MaskToolSettingChanged += this.OnMaskToolSettingChanged;
+        this.Controller.MaskToolSelected += this.OnMaskToolSelected;
     }
 
     protected override void OnStop()
@@ -75,9 +75,9 @@ class MaskingWheelTool : WheelToolGeneric
         // start's encoder steps start the new timer.
         this._adjustValues = EmbeddedData.GetInt(1) != 0;
 
-        this.Controller.MaskSettingChanged -= this.OnMaskingToolUpdated;
-        this.Controller.MaskToolSettingChanged -= this.OnMaskUpdated;
-        this.Controller.MaskToolSelected -= this.OnMaskingModeChanged;
+        this.Controller.MaskSettingChanged -= this.OnMaskSettingChanged;
+        this.Controller.MaskToolSettingChanged -= this.OnMaskToolSettingChanged;
+        this.Controller.MaskToolSelected -= this.OnMaskToolSelected;
     }
 
     private void Start()
@@ -93,7 +93,7 @@ class MaskingWheelTool : WheelToolGeneric
     /// </summary>
     private void TimerOnElapsed(Object sender, ElapsedEventArgs e)
     {
-        switch (this._prevMaskingMode)
+        switch (this._maskingMode)
         {
             case LightroomController.MaskingMode.Masks:
                 this.Controller.SelectMask(this.Adjustment.ActionParameter);
@@ -162,7 +162,7 @@ class MaskingWheelTool : WheelToolGeneric
         // not change and the method returns early.
         if (eventType == EmbeddedData.GetInt(3))
         {
-            var currentMode = this._prevMaskingMode;
+            var currentMode = this._maskingMode;
 
             isRightSwipe = touchEvent.DeltaX > EmbeddedData.GetInt(1);
             mode = LightroomController.MaskingMode.None;
@@ -205,7 +205,7 @@ class MaskingWheelTool : WheelToolGeneric
 
                     // Coming from None, the first mask in the freshly loaded list is used instead
                     // of the cached one.
-                    if (this._prevMaskingMode == LightroomController.MaskingMode.None)
+                    if (this._maskingMode == LightroomController.MaskingMode.None)
                     {
                         maskId = base.Actions.FirstOrDefault()?.ActionParameter;
                     }
@@ -226,7 +226,7 @@ class MaskingWheelTool : WheelToolGeneric
                     if (String.IsNullOrEmpty(toolId))
                     {
                         var mask = this.Controller.GetCachedMask();
-                        toolId = mask == null ? null : mask.Tools?.FirstOrDefault()?.Id;
+                        toolId = mask?.Tools?.FirstOrDefault()?.Id;
 
                         if (String.IsNullOrEmpty(toolId))
                         {
@@ -250,8 +250,8 @@ class MaskingWheelTool : WheelToolGeneric
             this.SelectActionsValue(base.GetAdjustmentIndex(), idx);
 
             // The controller and this tool are updated together, so the callbacks that test
-            // _prevMaskingMode see the new mode.
-            this.Controller.CurrentMaskingMode = this._prevMaskingMode = mode;
+            // _maskingMode see the new mode.
+            this.Controller.CurrentMaskingMode = this._maskingMode = mode;
 
             this.Draw();
             this.Vibrate(-1);
@@ -267,7 +267,7 @@ class MaskingWheelTool : WheelToolGeneric
             {
                 this.Adjustment = base.Actions[nextIndex];
 
-                switch (this._prevMaskingMode)
+                switch (this._maskingMode)
                 {
                     case LightroomController.MaskingMode.Masks:
                         this.Controller.SelectMask(this.Adjustment.ActionParameter);
@@ -329,33 +329,33 @@ class MaskingWheelTool : WheelToolGeneric
 
     #region Callbacks
 
-    private void OnMaskingToolUpdated(Object sender, String mask)
+    private void OnMaskSettingChanged(Object sender, String masks)
     {
         this.LoadActions();
         this.Draw();
     }
 
-    private void OnMaskUpdated(Object sender, String mask)
+    private void OnMaskToolSettingChanged(Object sender, String maskId)
     {
-        if (this._prevMaskingMode == LightroomController.MaskingMode.None || this._prevMaskingMode == LightroomController.MaskingMode.Masks)
+        if (this._maskingMode == LightroomController.MaskingMode.None || this._maskingMode == LightroomController.MaskingMode.Masks)
         {
             // An empty mask id, or one that matches the string-table entry, is treated as leaving
             // masking altogether.
-            this._prevMaskingMode = String.IsNullOrEmpty(mask) || mask.EqualsNoCase(StringTable.Lookup(14520)) ? LightroomController.MaskingMode.None : LightroomController.MaskingMode.Masks;
+            this._maskingMode = String.IsNullOrEmpty(maskId) || maskId.EqualsNoCase(StringTable.Lookup(14520)) ? LightroomController.MaskingMode.None : LightroomController.MaskingMode.Masks;
 
             this.LoadActions();
-            this.SelectAction(mask);
+            this.SelectAction(maskId);
 
             this.Draw();
         }
     }
 
-    private void OnMaskingModeChanged(Object sender, String maskID)
+    private void OnMaskToolSelected(Object sender, String maskToolId)
     {
-        if (this._prevMaskingMode == LightroomController.MaskingMode.MaskTools)
+        if (this._maskingMode == LightroomController.MaskingMode.MaskTools)
         {
             this.LoadActions();
-            this.SelectAction(maskID);
+            this.SelectAction(maskToolId);
 
             this.Draw();
         }
@@ -369,7 +369,7 @@ class MaskingWheelTool : WheelToolGeneric
     {
         var idx = EmbeddedData.GetInt(1);
 
-        switch (this._prevMaskingMode)
+        switch (this._maskingMode)
         {
             case LightroomController.MaskingMode.None:
                 base.Actions = new List<WheelToolGenericAction>
@@ -386,7 +386,7 @@ class MaskingWheelTool : WheelToolGeneric
                 if (String.IsNullOrEmpty(maskId))
                 {
                     var masks = this.Controller.GetMasks(EmbeddedData.GetInt(0) != 0);
-                    maskId = masks == null ? null : masks.FirstOrDefault()?.Id;
+                    maskId = masks?.FirstOrDefault()?.Id;
                 }
 
                 idx = this.GetActionIndex(maskId);
@@ -407,15 +407,7 @@ class MaskingWheelTool : WheelToolGeneric
                 {
                     var mask = this.Controller.GetCachedMask();
 
-                    if (mask == null)
-                    {
-                        toolId = null;
-                    }
-                    else
-                    {
-                        var tools = mask.Tools;
-                        toolId = tools == null ? null : tools.FirstOrDefault()?.Id;
-                    }
+                    toolId = mask?.Tools?.FirstOrDefault()?.Id;
 
                     if (String.IsNullOrEmpty(toolId))
                     {
@@ -460,12 +452,11 @@ class MaskingWheelTool : WheelToolGeneric
     }
 
     /// <summary>
-    /// Despite the parameter name, this looks up any action parameter, whether a mask id or a tool
-    /// id, in the current list.
+    /// Looks up any action parameter, whether a mask id or a tool id, in the current list.
     /// </summary>
-    private void SelectAction(String toolID)
+    private void SelectAction(String actionParameter)
     {
-        var maskingToolIndex = this.GetActionIndex(toolID);
+        var actionIndex = this.GetActionIndex(actionParameter);
 
         if (base.Actions.Length < EmbeddedData.GetInt(0))
         {
@@ -475,23 +466,23 @@ class MaskingWheelTool : WheelToolGeneric
             }.ToArray();
         }
 
-        if (base.Actions.Length >= maskingToolIndex + EmbeddedData.GetInt(0))
+        if (base.Actions.Length >= actionIndex + EmbeddedData.GetInt(0))
         {
-            this.Adjustment = base.Actions[maskingToolIndex];
+            this.Adjustment = base.Actions[actionIndex];
         }
     }
 
-    private Int32 GetActionIndex(String mask)
+    private Int32 GetActionIndex(String actionParameter)
     {
-        if (String.IsNullOrEmpty(mask))
+        if (String.IsNullOrEmpty(actionParameter))
         {
             return EmbeddedData.GetInt(1);
         }
 
         // An id missing from the list, and the first entry, both map to the lower bound, so a
         // stale cached id falls back to the first entry.
-        var toolIndex = base.Actions.IndexOf(action => action.ActionParameter == mask);
-        return toolIndex <= EmbeddedData.GetInt(1) ? EmbeddedData.GetInt(1) : toolIndex;
+        var actionIndex = base.Actions.IndexOf(action => action.ActionParameter == actionParameter);
+        return actionIndex <= EmbeddedData.GetInt(1) ? EmbeddedData.GetInt(1) : actionIndex;
     }
 
     private void LoadMasks()
@@ -581,9 +572,7 @@ class MaskingWheelTool : WheelToolGeneric
                 {
                     // Mode hints are drawn only for the row called with drawSecondText set, which
                     // is the centre row.
-                    var maskTouch = this._prevMaskingMode;
-
-                    switch (maskTouch)
+                    switch (this._maskingMode)
                     {
                         case LightroomController.MaskingMode.None:
                             mainTextSize = EmbeddedData.GetInt(39);
