@@ -17,11 +17,11 @@ namespace Zalbevan.LightroomPlugin
         static AdobeProducts adobeProducts = new AdobeProducts();
         private static bool productsRead = false;
 
-        public static string GetPortFilePath(string index)
+        public static string GetPortFilePath(string appName)
         {
-            String srcFilePath = Path.Combine(Helpers.GetZalbevanDataDirectory(), global::StringTable.Lookup(12446), global::StringTable.Lookup(12427), global::StringTable.Lookup(12421) + index);
-            Tracer.Trace(global::StringTable.Lookup(12455) + srcFilePath);
-            return srcFilePath;
+            String portFilePath = Path.Combine(Helpers.GetZalbevanDataDirectory(), global::StringTable.Lookup(12446), global::StringTable.Lookup(12427), global::StringTable.Lookup(12421) + appName);
+            Tracer.Trace(global::StringTable.Lookup(12455) + portFilePath);
+            return portFilePath;
         }
 
         public static string GetUserDirectory()

@@ -31,7 +31,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             }
         }
 
-        public override IEnumerable<String> GetButtonPressActionNames(DeviceType n)
+        public override IEnumerable<String> GetButtonPressActionNames(DeviceType deviceType)
         {
             var list = new List<String>();
             // The button parameters are the dictionary keys, and RunCommand looks them up again in
@@ -57,7 +57,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             }
         }
 
-        public override IEnumerable<String> GetWheelToolNames(DeviceType n) =>
+        public override IEnumerable<String> GetWheelToolNames(DeviceType deviceType) =>
             new String[] { RegisteredPlugins.LIGHTROOM_WHEEL_ADD_TO_MASK_TOOL };
     }
 }

@@ -14,7 +14,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             this.GroupName = ActionNames.FOLDER_GROUP_NAME;
         }
 
-        public override IEnumerable<String> GetButtonPressActionNames(DeviceType n) => ActionNames.COLOR_WHEELS_NAMES.Select(this.CreateCommandName);
+        public override IEnumerable<String> GetButtonPressActionNames(DeviceType deviceType) => ActionNames.COLOR_WHEELS_NAMES.Select(this.CreateCommandName);
 
         /// <summary>
         /// The parameter stays as given; only the label is capitalized for display.

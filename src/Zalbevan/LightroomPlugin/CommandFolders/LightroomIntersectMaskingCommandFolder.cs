@@ -30,7 +30,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             }
         }
 
-        public override IEnumerable<String> GetButtonPressActionNames(DeviceType n)
+        public override IEnumerable<String> GetButtonPressActionNames(DeviceType deviceType)
         {
             var list = new List<String>();
             // Keys become the command parameters and must match the lookup in IntersectMasking.
@@ -54,7 +54,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             }
         }
 
-        public override IEnumerable<String> GetWheelToolNames(DeviceType n) =>
+        public override IEnumerable<String> GetWheelToolNames(DeviceType deviceType) =>
             new String[] { RegisteredPlugins.LIGHTROOM_WHEEL_INTERSECT_MASK_TOOL };
     }
 }

@@ -30,7 +30,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             }
         }
 
-        public override IEnumerable<String> GetButtonPressActionNames(DeviceType n)
+        public override IEnumerable<String> GetButtonPressActionNames(DeviceType deviceType)
         {
             var maskList = new List<String>();
 
@@ -92,7 +92,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             return result;
         }
 
-        public override IEnumerable<String> GetWheelToolNames(DeviceType n) =>
+        public override IEnumerable<String> GetWheelToolNames(DeviceType deviceType) =>
             new String[] { RegisteredPlugins.LIGHTROOM_WHEEL_SELECT_MASK_TOOL };
     }
 }

@@ -33,7 +33,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             }
         }
 
-        public override IEnumerable<String> GetButtonPressActionNames(DeviceType n)
+        public override IEnumerable<String> GetButtonPressActionNames(DeviceType deviceType)
         {
             var actionNames = new List<String>();
             var mask = this.LightroomPlugin()?.Controller.GetCachedMask();
@@ -69,7 +69,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             this.LightroomPlugin()?.RunCommand(ActionNames.SELECT_MASK_TOOL, id);
         }
 
-        public override IEnumerable<String> GetWheelToolNames(DeviceType n) =>
+        public override IEnumerable<String> GetWheelToolNames(DeviceType deviceType) =>
             new String[] { RegisteredPlugins.LIGHTROOM_WHEEL_SELECT_MASK_TOOL_BY_MASK_TOOL };
     }
 }

@@ -36,7 +36,7 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
             }
         }
 
-        public override IEnumerable<String> GetButtonPressActionNames(DeviceType n)
+        public override IEnumerable<String> GetButtonPressActionNames(DeviceType deviceType)
         {
             var actionNames = new List<String>();
 
@@ -71,19 +71,19 @@ namespace Zalbevan.LightroomPlugin.CommandFolders
                 maskAndToolName,
                 this.ToolNameSeparator,
                 this.AvailableMasks,
-                out var maskName,
-                out var toolName))
+                out var maskId,
+                out var toolId))
             {
                 return;
             }
 
             // The mask must be selected before the tool, since the tool is chosen within the
             // active mask.
-            this.LightroomPlugin().RunCommand(ActionNames.SELECT_MASK, maskName);
-            this.LightroomPlugin().RunCommand(ActionNames.SELECT_MASK_TOOL, toolName);
+            this.LightroomPlugin().RunCommand(ActionNames.SELECT_MASK, maskId);
+            this.LightroomPlugin().RunCommand(ActionNames.SELECT_MASK_TOOL, toolId);
         }
 
-        public override IEnumerable<String> GetWheelToolNames(DeviceType n) =>
+        public override IEnumerable<String> GetWheelToolNames(DeviceType deviceType) =>
             new String[] { RegisteredPlugins.LIGHTROOM_WHEEL_SELECT_MASK_TOOL_BY_MASK_TOOL };
     }
 }

@@ -31,11 +31,11 @@ namespace Zalbevan.LightroomPlugin.WheelTools
         /// Maps a touch point to a sector by its angle around (331, 331), folded into 0..360
         /// degrees.
         /// </summary>
-        private WheelSector GetState(int x, int y)
+        private WheelSector GetSector(int x, int y)
         {
             // Atan2 takes (x, y) here rather than (y, x), so 0 degrees points along +y; for
             // example the point (331, 400) gives 0 and (400, 331) gives 90.
-            var value = Math.Atan2(x - 331, y - 331) * 360d / (2 * Math.PI);
+            var value = Math.Atan2(x - CENTER_X, y - CENTER_Y) * 360d / (2 * Math.PI);
             if (value < 0)
             {
                 value += 360;
@@ -78,7 +78,7 @@ namespace Zalbevan.LightroomPlugin.WheelTools
                     }
                     else
                     {
-                        switch (this.GetState(deviceTouchEvent.X, deviceTouchEvent.Y))
+                        switch (this.GetSector(deviceTouchEvent.X, deviceTouchEvent.Y))
                         {
                             case WheelSector.FirstQuadrant:
                             case WheelSector.SecondQuadrant:
