@@ -4,25 +4,25 @@ using System.Reflection;
 
 internal class EmbeddedData
 {
-    public static int GetInt(int a)
+    public static int GetInt(int index)
     {
-        return EmbeddedData.DataTable.Instance.Ints[a];
+        return EmbeddedData.DataTable.Instance.Ints[index];
     }
-    public static long GetLong(int a)
+    public static long GetLong(int index)
     {
-        return EmbeddedData.DataTable.Instance.Longs[a];
+        return EmbeddedData.DataTable.Instance.Longs[index];
     }
-    public static float GetFloat(int a)
+    public static float GetFloat(int index)
     {
-        return EmbeddedData.DataTable.Instance.Floats[a];
+        return EmbeddedData.DataTable.Instance.Floats[index];
     }
-    public static double GetDouble(int a)
+    public static double GetDouble(int index)
     {
-        return EmbeddedData.DataTable.Instance.Doubles[a];
+        return EmbeddedData.DataTable.Instance.Doubles[index];
     }
-    public static System.Array Deserialize(byte[] a)
+    public static System.Array Deserialize(byte[] data)
     {
-        using (Stream stream = StreamHelper.ax(new MemoryStream(a)))
+        using (Stream stream = StreamHelper.ax(new MemoryStream(data)))
         {
             return EmbeddedData.DataTable.ReadArray(stream);
         }
@@ -62,9 +62,9 @@ internal class EmbeddedData
             this.Load(manifestResourceStream);
         }
 
-        private void Load(Stream a)
+        private void Load(Stream stream)
         {
-            BinaryReader binaryReader = new BinaryReader(a);
+            BinaryReader binaryReader = new BinaryReader(stream);
 
             // Each count is stored masked with its own constant. A count of zero or less leaves
             // that array null, so the matching getter then throws.
@@ -104,9 +104,9 @@ internal class EmbeddedData
             }
         }
 
-        internal static System.Array ReadArray(Stream a)
+        internal static System.Array ReadArray(Stream stream)
         {
-            BinaryReader binaryReader = new BinaryReader(a);
+            BinaryReader binaryReader = new BinaryReader(stream);
             int length = binaryReader.ReadInt32() ^ 0x606B02FA;
             // The type name is always read, even for kinds 1 and 2, which never use it, to stay
             // aligned with the stream.
@@ -130,53 +130,53 @@ internal class EmbeddedData
         }
 
         /// <summary>
-        /// The kind is checked for every element, so an unknown kind throws only when c is above
-        /// zero. Each value must match the element type of b, or SetValue throws.
+        /// The kind is checked for every element, so an unknown kind throws only when count is above
+        /// zero. Each value must match the element type of array, or SetValue throws.
         /// </summary>
-        private static void FillArray(byte a, Array b, int c, BinaryReader d)
+        private static void FillArray(byte kind, Array array, int count, BinaryReader reader)
         {
-            for (int index = 0; index < c; index++)
+            for (int index = 0; index < count; index++)
             {
                 object obj;
-                switch (a)
+                switch (kind)
                 {
                     case 3:
-                        obj = d.ReadBoolean();
+                        obj = reader.ReadBoolean();
                         break;
                     case 4:
-                        obj = d.ReadDouble();
+                        obj = reader.ReadDouble();
                         break;
                     case 5:
-                        obj = d.ReadInt16();
+                        obj = reader.ReadInt16();
                         break;
                     case 6:
-                        obj = d.ReadInt32();
+                        obj = reader.ReadInt32();
                         break;
                     case 7:
-                        obj = d.ReadInt64();
+                        obj = reader.ReadInt64();
                         break;
                     case 8:
-                        obj = d.ReadSByte();
+                        obj = reader.ReadSByte();
                         break;
                     case 9:
-                        obj = d.ReadSingle();
+                        obj = reader.ReadSingle();
                         break;
                     case 10:
-                        obj = d.ReadUInt16();
+                        obj = reader.ReadUInt16();
                         break;
                     case 11:
-                        obj = d.ReadUInt32();
+                        obj = reader.ReadUInt32();
                         break;
                     case 12:
-                        obj = d.ReadUInt64();
+                        obj = reader.ReadUInt64();
                         break;
                     case 13:
-                        obj = d.ReadDecimal();
+                        obj = reader.ReadDecimal();
                         break;
                     default:
                         throw new InvalidOperationException();
                 }
-                b.SetValue(obj, index);
+                array.SetValue(obj, index);
             }
         }
     }
