@@ -9,7 +9,7 @@ namespace Zalbevan.LightroomPlugin
     {
         public const String CONTRAST = "Contrast";
         public const String SATURATION = "Saturation";
-        public const String TEMPERTURE = "Temperature";
+        public const String TEMPERATURE = "Temperature";
         public const String TINT = "Tint";
     }
 }

@@ -21,8 +21,6 @@ namespace Zalbevan.LightroomPlugin
         /// </summary>
         protected override Boolean IsProcessNameSupported(String processName)
         {
-            Boolean returnValue;
-
             if (Helpers.IsWindows())
             {
                     // Rejects any other name before the process list is read, so the cost of
@@ -73,9 +71,7 @@ namespace Zalbevan.LightroomPlugin
             }
 
             // On other platforms only this exact name, compared case-insensitively, is supported.
-            returnValue = processName.EqualsNoCase("Lightroom.Bin.x86_64");
-
-            return returnValue;
+            return processName.EqualsNoCase("Lightroom.Bin.x86_64");
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-
 namespace Zalbevan.LightroomPlugin
 {
     public partial class LightroomController : LightroomConnection

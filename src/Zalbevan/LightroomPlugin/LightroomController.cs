@@ -1606,10 +1606,10 @@ namespace Zalbevan.LightroomPlugin
         => this.SendScript(
             "require'LOC_ExtensionsFunctions':jointMask('" + maskTypeAndSubtype + "')");
 
-        public void SubstractFromCurrentMask(String maskTypeAndSubtype)
+        public void SubtractFromCurrentMask(String maskTypeAndSubtype)
         => this.SendScript("require'LOC_ExtensionsFunctions':subtractMask('" + maskTypeAndSubtype + "')");
 
-        public void SubstractFromCurrentMask(String maskType, String maskSubType)
+        public void SubtractFromCurrentMask(String maskType, String maskSubType)
         {
             var script = "L=require'LOC_ExtensionsFunctions' L:subtractMask(";
             this.SendScript(script + this.QuoteArguments(maskType, maskSubType) + ")");

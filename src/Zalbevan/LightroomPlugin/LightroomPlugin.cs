@@ -961,7 +961,7 @@ namespace Zalbevan.LightroomPlugin
                 #region Altering Masks
 
                 case "mask_altering_subtract":
-                    this.lightroomController.SubstractFromCurrentMask(parameter);
+                    this.lightroomController.SubtractFromCurrentMask(parameter);
                     break;
 
                 case "mask_altering_intersect":

@@ -99,7 +99,7 @@ namespace Zalbevan.LightroomPlugin.WheelTools
                         if (deviceTouchEvent.DeltaX > 6 || deviceTouchEvent.DeltaX < -6)
                         {
                             // Integer division: DeltaX of 13 gives 2 steps, and -7 gives -1.
-                            this.Plugin.ApplyAdjustment(AdjustmentNames.TEMPERTURE, null, deviceTouchEvent.DeltaX / 6);
+                            this.Plugin.ApplyAdjustment(AdjustmentNames.TEMPERATURE, null, deviceTouchEvent.DeltaX / 6);
                         }
 
                         if (deviceTouchEvent.DeltaY > 6 || deviceTouchEvent.DeltaY < -6)
