@@ -175,6 +175,12 @@ namespace LightroomPlugin.Tests
             session.WaitFor(() => connection.Notifications.Count == 4);
             Assert.Equal(new[] { $"accent={new String('a', 22)}é", "split=half" }, connection.Notifications.Skip(2));
 
+            // A four-byte character cut after its third byte decodes to two chars with the next
+            // piece, which then yields one char more than the receive buffer holds bytes.
+            Answer($"0$emoji${new String('a', 21)}😀{new String('b', 31)}\n");
+            session.WaitFor(() => connection.Notifications.Count == 5);
+            Assert.Equal($"emoji={new String('a', 21)}😀{new String('b', 31)}", connection.Notifications[4]);
+
             connection.Send("note");
             Assert.Equal(0, IdOf("note"));
             Assert.Throws<TimeoutException>(() => connection.SendAndReceive("silent", 200));

@@ -34,6 +34,7 @@ namespace Zalbevan.LightroomPlugin
         private Boolean _stopConnecting;
 
         private readonly Byte[] _receivingBuffer;
+        private readonly Char[] _receivingChars;
         private readonly Decoder _receivingDecoder;
         private readonly StringBuilder _receivingStringBuilder;
         private readonly Dictionary<Int64, String> _receivedMessages;
@@ -138,6 +139,9 @@ namespace Zalbevan.LightroomPlugin
             _sentMessageId = 0;
             // The receive buffer is small. Longer messages build up over several callbacks.
             _receivingBuffer = new Byte[32];
+            // A character whose first bytes came with the last chunk adds one char to the chunk's
+            // own, so the decoder needs room for one more char than there are bytes.
+            _receivingChars = new Char[Encoding.UTF8.GetMaxCharCount(_receivingBuffer.Length)];
             _receivingDecoder = Encoding.UTF8.GetDecoder();
             _receivingStringBuilder = new StringBuilder();
             _receivedMessages = new Dictionary<Int64, String>();
@@ -310,8 +314,7 @@ namespace Zalbevan.LightroomPlugin
             // Data arrives in chunks of at most 32 bytes and collects here until nothing more is
             // waiting on the socket. The decoder keeps the bytes of a character cut at a chunk's
             // end until the rest arrives.
-            var chars = new Char[_receivingBuffer.Length];
-            _ = _receivingStringBuilder.Append(chars, 0, _receivingDecoder.GetChars(_receivingBuffer, 0, received, chars, 0));
+            _ = _receivingStringBuilder.Append(_receivingChars, 0, _receivingDecoder.GetChars(_receivingBuffer, 0, received, _receivingChars, 0));
 
             // Lines are parsed only once the socket has no pending bytes. A partial line therefore
             // stays in the builder until the rest arrives.
